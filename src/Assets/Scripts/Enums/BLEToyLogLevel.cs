@@ -1,0 +1,7 @@
+public enum BLEToyLogLevel
+{
+	Verbose,
+	Debug,
+	Warning,
+	Error
+}

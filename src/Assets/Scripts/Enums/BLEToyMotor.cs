@@ -1,0 +1,7 @@
+public enum BLEToyMotor
+{
+	ArmsCam,
+	LeftWheel,
+	RightWheel,
+	BothWheels
+}

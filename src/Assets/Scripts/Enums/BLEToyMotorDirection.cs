@@ -1,0 +1,5 @@
+public enum BLEToyMotorDirection
+{
+	Forward,
+	Reverse
+}

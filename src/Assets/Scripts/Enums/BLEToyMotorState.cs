@@ -1,0 +1,6 @@
+public enum BLEToyMotorState
+{
+	Run,
+	Brake,
+	Coast
+}

@@ -1,0 +1,1 @@
+public enum CommandShape {any, none, round, hex}
