@@ -1,3 +1,4 @@
+namespace CuriousToyCore;
 public enum BLEToyStopSequenceFlag
 {
 	HLSequence = 1,
