@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CuriousToyCore;
+using UnityEngine;
+using Xunit;
+
+// The doll's SDK (BLEToyAPI) driving the doll stand-in.
+public class DollTests
+{
+	static string NewData() { return Path.Combine(Path.GetTempPath(), "doll-tests-" + Guid.NewGuid().ToString("N")); }
+
+	static BLEToyAPI Start(string data = null)
+	{
+		Doll.Install();
+		Engine.Boot(data ?? NewData());
+		Engine.Step();
+		return BLEToyAPI.instance;
+	}
+
+	static void Connect(BLEToyAPI api)
+	{
+		api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
+		Doll.Command("toy on");
+		api.ScanForToys(5f);
+		Engine.Run(0.2f);
+		Doll.Command("toy necklace");
+		Engine.Run(0.2f);
+		Assert.True(api.ToyIsConnected());
+	}
+
+	static bool Sent(int word) { return Engine.Lines.Any(l => l.StartsWith("doll: 0x" + word.ToString("X4"))); }
+
+	[Fact]
+	public void ScanDiscoverPairConnectDisconnect_InOrder_AndLastToyKeptAcrossRestart()
+	{
+		string data = NewData();
+		BLEToyAPI api = Start(data);
+		List<string> events = new List<string>();
+		api.OnToyDiscovered += toy => { events.Add("found"); api.ConnectToToy(toy.id); };
+		api.OnToyPairing += () => events.Add("pairing");
+		api.OnToyConnected += () => events.Add("connected");
+		api.OnToyDisconnected += () => events.Add("disconnected");
+		Assert.True(api.bluetoothIsReady);
+
+		api.ScanForToys(1f);
+		Engine.Run(1.5f);
+		Doll.Command("toy on");
+		Engine.Run(0.2f);
+		Assert.Empty(events); // the scan timed out before the doll came in range
+
+		api.ScanForToys(1f);
+		Engine.Run(0.5f);
+		Assert.Equal(new[] { "found", "pairing" }, events);
+		Assert.False(api.ToyIsConnected());
+		Doll.Command("toy necklace");
+		Engine.Run(0.2f);
+		Assert.True(api.ToyIsConnected());
+		Assert.Equal(Doll.Id, api.currentToy.id);
+		Assert.True(api.toyInput.InputIsPressed(BLEToyInputCode.LIFT_BUTTON_ID));
+		Doll.Command("toy off");
+		Engine.Run(0.2f);
+		Assert.Equal(new[] { "found", "pairing", "connected", "disconnected" }, events);
+		Assert.False(api.ToyIsConnected());
+
+		api = Start(data);
+		Assert.Equal(Doll.Id, api.LastConnectedToyID());
+	}
+
+	[Fact]
+	public void Commands_AreTheWordsTheEnumsDefine()
+	{
+		BLEToyAPI api = Start();
+		Connect(api);
+		api.PlayAudioSequence(BLEToyAudioPhrase.eP792);
+		Assert.True(Sent((int)BLEToyHighLevelCommand.HL_HL_SEQ | (int)BLEToyHLSequences.SequenceForPhrase(BLEToyAudioPhrase.eP792)));
+		api.MotorRun(BLEToyMotor.RightWheel, BLEToyMotorState.Run, 1f, BLEToyMotorDirection.Forward);
+		Assert.True(Sent((int)(BLEToyMotorCommand.MOTOR_RUN | BLEToyMotorCommand.MOTOR_M3 | BLEToyMotorCommand.MOTOR_CW) | 255));
+		api.MotorRun(BLEToyMotor.LeftWheel, BLEToyMotorState.Run, 1f, BLEToyMotorDirection.Reverse);
+		Assert.True(Sent((int)(BLEToyMotorCommand.MOTOR_RUN | BLEToyMotorCommand.MOTOR_M2) | (-255 & (int)BLEToyMotorCommand.MOTOR_PWM_DUTY_MASK)));
+		api.StopMotors(BLEToyMotorState.Brake);
+		Assert.True(Sent((int)(BLEToyMotorCommand.MOTOR_STOP | BLEToyMotorCommand.MOTOR_M1 | BLEToyMotorCommand.MOTOR_M2 | BLEToyMotorCommand.MOTOR_M3)));
+	}
+
+	[Fact]
+	public void WheelSteps_ArriveWhileAWheelRuns_FasterWithPower_NoneAfterBrake()
+	{
+		BLEToyAPI api = Start();
+		Connect(api);
+		List<BLEToyMotorDirection> steps = new List<BLEToyMotorDirection>();
+		api.toyInput.OnWheelMoved += (motor, direction, n) => { if (motor == BLEToyMotor.LeftWheel) steps.Add(direction); };
+
+		api.MotorRun(BLEToyMotor.LeftWheel, BLEToyMotorState.Run, 0.5f, BLEToyMotorDirection.Reverse);
+		Engine.Run(5f);
+		int slow = steps.Count;
+		Assert.True(slow > 0);
+		Assert.All(steps, d => Assert.Equal(BLEToyMotorDirection.Reverse, d));
+
+		steps.Clear();
+		api.MotorRun(BLEToyMotor.LeftWheel, BLEToyMotorState.Run, 1f, BLEToyMotorDirection.Forward);
+		Engine.Run(5f);
+		Assert.True(steps.Count > slow);
+
+		api.StopMotors(BLEToyMotorState.Brake);
+		Engine.Step();
+		steps.Clear();
+		Engine.Run(3f);
+		Assert.Empty(steps);
+	}
+
+	[Fact]
+	public void FadeOutMusic_CompletesAfterItsTime_AndClearRemovesListeners()
+	{
+		BLEToyAPI api = Start();
+		int done = 0;
+		api.OnMusicFadeOutComplete += () => done++;
+		api.FadeOutMusic(1.5f);
+		Engine.Run(1.4f);
+		Assert.Equal(0, done);
+		Engine.Run(0.2f);
+		Assert.Equal(1, done);
+
+		api.FadeOutMusic(0.5f);
+		api.ClearMusicFadeOutComplete();
+		Engine.Run(1f);
+		Assert.Equal(1, done);
+	}
+}
