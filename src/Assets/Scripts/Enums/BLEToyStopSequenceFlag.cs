@@ -1,3 +1,5 @@
+namespace CuriousToyCore;
+
 public enum BLEToyStopSequenceFlag
 {
 	HLSequence = 1,
