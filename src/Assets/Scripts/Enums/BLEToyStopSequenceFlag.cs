@@ -1,4 +1,5 @@
 namespace CuriousToyCore;
+
 public enum BLEToyStopSequenceFlag
 {
 	HLSequence = 1,
