@@ -23,6 +23,7 @@ static class Program
             else script = args[i];
         }
         Engine.Output = Console.WriteLine;
+        Doll.Install();
         Engine.Boot(Assembly.Load("Game"), data, seed);
         var input = script == null ? Console.In : new StreamReader(script);
         string line;
@@ -71,7 +72,7 @@ static class Program
             case "dump":
                 foreach (var l in Engine.Dump()) Console.WriteLine("  | " + l);
                 break;
-            default: throw new Exception("unknown command " + w[0]);
+            default: if (!Doll.Command(line)) throw new Exception("unknown command " + w[0]); break;
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using CuriousToyCore;
 using UnityEngine;
@@ -9,14 +7,14 @@ using Xunit;
 // The doll's SDK (BLEToyAPI) driving the doll stand-in.
 public class DollTests
 {
-	static string NewData() { return Path.Combine(Path.GetTempPath(), "doll-tests-" + Guid.NewGuid().ToString("N")); }
-
+	// An empty world (an engine reset is an app restart; the data folder stays) with the doll installed.
 	static BLEToyAPI Start(string data = null)
 	{
 		Doll.Install();
-		Engine.Boot(data ?? NewData());
+		Harness.Empty(data);
+		BLEToyAPI api = BLEToyAPI.instance;
 		Engine.Step();
-		return BLEToyAPI.instance;
+		return api;
 	}
 
 	static void Connect(BLEToyAPI api)
@@ -35,7 +33,7 @@ public class DollTests
 	[Fact]
 	public void ScanDiscoverPairConnectDisconnect_InOrder_AndLastToyKeptAcrossRestart()
 	{
-		string data = NewData();
+		string data = Harness.NewDataDir();
 		BLEToyAPI api = Start(data);
 		List<string> events = new List<string>();
 		api.OnToyDiscovered += toy => { events.Add("found"); api.ConnectToToy(toy.id); };

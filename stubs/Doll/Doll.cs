@@ -20,14 +20,14 @@ public static class Doll
 	static List<int> queue = new List<int>();
 
 	// Registers the plug-ins (before Engine.Boot): a doll that is off, bluetooth on, standing, permissions granted.
+	// An engine reset is an app restart: the doll keeps its state but loses the link.
 	public static void Install()
 	{
-		on = scanning = pairing = connected = freePlay = waitHL = denied = false;
+		on = denied = false;
+		target = null;
 		bluetooth = grounded = true;
-		duty = new float[3]; travel = new float[3];
-		cam = camGoal = BLEToyCamPosition.ArmsDown;
-		camLeft = hlLeft = 0;
-		queue.Clear();
+		cam = BLEToyCamPosition.ArmsDown;
+		Restart();
 		AndroidPlugins.Register("com.minotia.curioustoycore.BLEToyPlugin", args => {
 			target = (string)args[0];
 			Report("OnBluetoothState", bluetooth ? "1" : "0");
@@ -37,6 +37,8 @@ public static class Doll
 		AndroidPlugins.Register("com.unity3d.player.UnityPlayer", args => new Plugin(null, f => new Plugin((m, a) => new Plugin(null))));
 		Engine.TweenUpdate -= Tick;
 		Engine.TweenUpdate += Tick;
+		Engine.OnReset -= Restart;
+		Engine.OnReset += Restart;
 	}
 
 	// The player's commands: toy on|off|necklace|lift|ground|freeplay, bluetooth on|off, permission deny|grant.
@@ -71,7 +73,11 @@ public static class Doll
 		public object GetStatic(string field) { return getStatic(field); }
 	}
 
-	static void Report(string method, string text) { AndroidPlugins.UnitySendMessage(target, method, text); }
+	// To the game object that opened the radio, if the game has opened it.
+	static void Report(string method, string text)
+	{
+		if (target != null) AndroidPlugins.UnitySendMessage(target, method, text);
+	}
 
 	static object Radio(string method, object[] args)
 	{
@@ -125,11 +131,23 @@ public static class Doll
 	static void Drop()
 	{
 		if (!connected && !pairing) return;
-		connected = pairing = freePlay = waitHL = false;
+		Unlink();
+		Report("OnToyDisconnectedFrom", Id);
+	}
+
+	static void Restart()
+	{
+		scanning = false;
+		Unlink();
+	}
+
+	static void Unlink()
+	{
+		pairing = connected = freePlay = waitHL = false;
 		duty = new float[3];
+		travel = new float[3];
 		camLeft = hlLeft = 0;
 		queue.Clear();
-		Report("OnToyDisconnectedFrom", Id);
 	}
 
 	// Each frame: wheels turn at a speed growing with their duty and report a step per StepMM of travel; the cam reaches its goal; sequences end.
