@@ -2,7 +2,6 @@
 // nothing is drawn; each keeps what it shows (sprite name, colour, size) for the engine's text dump.
 using UnityEngine;
 
-[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
     public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
@@ -12,6 +11,7 @@ public class tk2dBaseSprite : MonoBehaviour
     public Vector3 scale = Vector3.one;
     public Vector2 size = new Vector2(100, 100); // the sprite's size in world units at scale 1
 
+    void Awake() { if (GetComponent<MeshRenderer>() == null) gameObject.AddComponent<MeshRenderer>(); } // tk2d requires one
     public void SetSprite(string name) => sprite = name;
     public bool FlipY { get => scale.y < 0; set => scale.y = (value ? -1 : 1) * Mathf.Abs(scale.y); }
     public Bounds GetBounds() => new Bounds(Vector3.zero, new Vector3(Mathf.Abs(size.x * scale.x), Mathf.Abs(size.y * scale.y), 0));

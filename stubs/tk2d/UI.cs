@@ -56,10 +56,15 @@ public class tk2dUIManager
     tk2dUIItem pressed;
     tk2dUIScrollableArea dragged;
 
-    internal static void Reset() => instance = null;
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Hook()
+    {
+        Engine.EarlyUpdate += () => Instance.Update();
+        Engine.OnReset += () => instance = null;
+    }
 
     // One frame of touch input: press goes to the nearest item under the touch, lift tells it, drags scroll.
-    internal void Update()
+    void Update()
     {
         if (!InputEnabled) return;
         Vector2 screen = Input.mousePosition;
