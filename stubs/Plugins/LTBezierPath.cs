@@ -40,12 +40,13 @@ public class LTBezierPath
         return Bezier(s, (i - 1 + (seg > 0 ? (target - arc[i - 1]) / seg : 0)) / Steps);
     }
 
-    // Puts the transform on the curve, facing along it (as LeanTween: LookAt a point a little further on).
+    // Puts the transform on the curve, facing along it: as LeanTween, LookAt (world up) a point a little further on.
     public void place(Transform transform, float ratio)
     {
         transform.position = point(ratio);
         ratio += 0.001f;
-        if (ratio <= 1.0f)
-            transform.LookAt(point(ratio));
+        if (ratio > 1.0f) return;
+        Vector3 f = (point(ratio) - transform.position).normalized;
+        transform.rotation = Quaternion.Euler(-(float)System.Math.Asin(f.y) * Mathf.Rad2Deg, Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
     }
 }
