@@ -54,7 +54,8 @@ namespace UnityEngine
     {
         public Vector2 offset;
         public bool isTrigger;
-        public bool OverlapPoint(Vector2 point) => enabled && gameObject.activeInHierarchy && Contains((Vector2)transform.InverseTransformPoint(point) - offset);
+        public bool OverlapPoint(Vector2 point) => enabled && gameObject.activeInHierarchy && transform.lossyScale.x != 0 && transform.lossyScale.y != 0 &&
+            Contains((Vector2)transform.InverseTransformPoint(point) - offset);
         protected abstract bool Contains(Vector2 local);
     }
 
