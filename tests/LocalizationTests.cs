@@ -1,0 +1,46 @@
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class LocalizationTests
+{
+    [Fact]
+    public void UnsupportedLanguageFallsBackToEnglishAndTextsAreLookedUp()
+    {
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            Engine.Reset();
+            // CuriousLocalization reads the language once a process: make it read it again.
+            typeof(CuriousLocalization).GetField("isSetup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+
+            Assert.Equal("en", CuriousLocalization.GetLanguage());
+            Assert.Equal("fr", CuriousLocalization.GetLanguage(false));
+            Assert.Equal("fr-fr", CuriousLocalization.GetLanguageWithDialect(false));
+            Assert.Contains(Engine.Lines, l => l.Contains("Localization Supported Language: en<"));
+
+            Assert.Equal("Reset Progress", CuriousLocalization.GetLocalizedString("legal/trash-progress/title"));
+            Assert.Equal("Privacy Policy", CuriousLocalization.GetLocalizedString("legal/buttons", 2));
+            Assert.True(CuriousLocalization.GetLocalizedJSONNode("legal/no-such-page") == null);
+
+            var page = new GameObject("Body");
+            page.SetActive(false);
+            Text text = page.AddComponent<Text>();
+            var item = page.AddComponent<CuriousLocalizationItem>();
+            item.IDPath = "legal/user-agreement/body";
+            item.Index = 1;
+            page.SetActive(true);
+            Engine.Step();
+            Assert.Equal(CuriousLocalization.GetLocalizedJSONNode("legal/user-agreement/body")[1].Value, text.text);
+            Assert.NotEqual("", text.text);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+    }
+}
