@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,11 +9,11 @@ public class LocalizationTests
     [Fact]
     public void UnsupportedLanguageFallsBackToEnglishAndTextsAreLookedUp()
     {
-        CultureInfo saved = CultureInfo.CurrentCulture;
+        CultureInfo saved = CultureInfo.CurrentUICulture;
         try
         {
-            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-            Engine.Reset();
+            CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
+            Harness.Empty();
             // CuriousLocalization reads the language once a process: make it read it again.
             typeof(CuriousLocalization).GetField("isSetup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 
@@ -35,12 +34,11 @@ public class LocalizationTests
             item.Index = 1;
             page.SetActive(true);
             Engine.Step();
-            Assert.Equal(CuriousLocalization.GetLocalizedJSONNode("legal/user-agreement/body")[1].Value, text.text);
-            Assert.NotEqual("", text.text);
+            Assert.Equal("By using it you agree to these terms.", text.text);
         }
         finally
         {
-            CultureInfo.CurrentCulture = saved;
+            CultureInfo.CurrentUICulture = saved;
         }
     }
 }

@@ -5,12 +5,12 @@ namespace UnityEngine
 {
     static class AndroidSystem
     {
-        // The system language, as the phone's locale gives it: from the process culture (LANG), e.g. "fr" and "fr-fr".
+        // The phone's display language: the process UI culture (from LANG; the player fixes only CurrentCulture), e.g. "fr", "fr-fr".
         class CuriousLocalization : IAndroidPlugin
         {
             public object Call(string method, object[] args)
             {
-                CultureInfo c = CultureInfo.CurrentCulture;
+                CultureInfo c = CultureInfo.CurrentUICulture;
                 return method == "GetSystemLanguageShort" ? c.TwoLetterISOLanguageName : c.Name.ToLowerInvariant();
             }
             public object GetStatic(string field) { return null; }

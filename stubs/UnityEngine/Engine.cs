@@ -37,7 +37,7 @@ namespace UnityEngine
             foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
-            Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload();
+            Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
             OnReset?.Invoke();
         }
 
