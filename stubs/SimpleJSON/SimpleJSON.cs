@@ -102,6 +102,7 @@ namespace SimpleJSON
         internal readonly List<JSONNode> list = new List<JSONNode>();
         public override JSONNode this[int index] { get { return index >= 0 && index < list.Count ? list[index] : null; } }
         public override IEnumerable<JSONNode> Childs { get { return list; } }
+        public void Add(JSONNode item) { list.Add(item); }
         public IEnumerator<JSONNode> GetEnumerator() { return list.GetEnumerator(); }
         public override string ToString() { return "[" + string.Join(",", list) + "]"; }
     }

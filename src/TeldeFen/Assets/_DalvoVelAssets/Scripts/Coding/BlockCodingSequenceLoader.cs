@@ -120,8 +120,8 @@ public class BlockCodingSequenceLoader : MonoBehaviour {
                 continue;
             }
             List<int> types = new List<int>{(int)command.type};
-            if (command is CombinedBlockCommand) {
-                types.Add((int)((CombinedBlockCommand)command).secondaryType);
+            if (command is CombinedBlockCommand combined) {
+                types.Add((int)combined.secondaryType);
             }
             data.Add(types);
         }
@@ -130,7 +130,7 @@ public class BlockCodingSequenceLoader : MonoBehaviour {
 
     void write(BookData bd, bool favorite) {
         JSONClass node = new JSONClass();
-        node["name"] = bd.name;
+        node["name"] = new JSONData(bd.name);
         node["time"].AsInt = bd.time;
         node["song"].AsInt = bd.song;
         node["color"].AsInt = bd.color;
@@ -140,7 +140,7 @@ public class BlockCodingSequenceLoader : MonoBehaviour {
         foreach (List<int> types in bd.data) {
             JSONArray container = new JSONArray();
             foreach (int type in types) {
-                container.Add(type.ToString());
+                container.Add(new JSONData(type.ToString()));
             }
             data.Add(container);
         }
