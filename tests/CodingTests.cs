@@ -5,11 +5,11 @@ using UnityEngine;
 using Xunit;
 
 public class CodingTests : IDisposable {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "coding-tests-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = Harness.NewDataDir();
     readonly BlockCodingSequenceLoader loader;
 
     public CodingTests() {
-        Engine.Boot(dir);
+        Harness.Empty(dir);
         loader = new GameObject("Loader").AddComponent<BlockCodingSequenceLoader>();
     }
 
