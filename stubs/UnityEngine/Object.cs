@@ -283,6 +283,7 @@ namespace UnityEngine
             var q = Quaternion.Euler(euler);
             if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
         }
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void Translate(Vector3 v, Space space = Space.Self) =>
             position += space == Space.Self ? TransformDirection(v) : v;
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
