@@ -156,23 +156,19 @@ namespace UnityEngine.Audio
 
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            made = made ?? groups.Select(g => new AudioMixerGroup { name = g.Substring(g.LastIndexOf('/') + 1), audioMixer = this }).ToArray();
+            made ??= groups.Select(g => new AudioMixerGroup { name = g.Substring(g.LastIndexOf('/') + 1), audioMixer = this }).ToArray();
             return made.Where((g, i) => groups[i].Contains(subPath)).ToArray();
         }
 
+        Dictionary<string, float> Values => values ??= exposedParameters.ToDictionary(p => p, p => 0f);
+
         public bool SetFloat(string name, float value)
         {
-            values = values ?? exposedParameters.ToDictionary(p => p, p => 0f);
-            if (!values.ContainsKey(name)) return false;
-            values[name] = value;
+            if (!Values.ContainsKey(name)) return false;
+            Values[name] = value;
             return true;
         }
 
-        public bool GetFloat(string name, out float value)
-        {
-            values = values ?? exposedParameters.ToDictionary(p => p, p => 0f);
-            return values.TryGetValue(name, out value);
-        }
+        public bool GetFloat(string name, out float value) => Values.TryGetValue(name, out value);
     }
-}
 }
