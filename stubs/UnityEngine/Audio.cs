@@ -28,7 +28,7 @@ namespace UnityEngine
             return new AudioClip { name = name, length = byteRate > 0 ? (float)dataSize / byteRate : 0 };
         }
 
-        public bool UnloadAudioData() { return true; }
+        public bool UnloadAudioData() => true;
     }
 
     public class AudioListener : Behaviour { }
@@ -43,10 +43,10 @@ namespace UnityEngine
         bool playing;
         float end;
 
-        // Audio runs in real time: a paused game (timeScale 0) does not hold it.
-        public bool isPlaying { get { return playing && enabled && clip != null && (loop || Time.unscaledTime < end); } }
+        // Audio runs in real time (a paused game, timeScale 0, does not hold it); a delayed play counts as playing.
+        public bool isPlaying => playing && enabled && clip != null && (loop || Time.unscaledTime < end);
 
-        public void Play() { PlayDelayed(0); }
+        public void Play() => PlayDelayed(0);
 
         public void PlayDelayed(float delay)
         {
@@ -58,12 +58,10 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip oneShot) { if (enabled && oneShot != null) Say(oneShot); }
 
-        public void Stop() { playing = false; }
+        public void Stop() => playing = false;
 
-        void Say(AudioClip played)
-        {
+        void Say(AudioClip played) =>
             Engine.Log("[sound] " + (outputAudioMixerGroup != null ? outputAudioMixerGroup.name : "") + " " + played.name + (loop && played == clip ? " (loop)" : ""));
-        }
     }
 
     public class AssetBundle : Object
@@ -99,15 +97,14 @@ namespace UnityEngine
         // Asset names are asset paths, matched without regard to case as Unity does.
         public T LoadAsset<T>(string name) where T : Object
         {
-            byte[] bytes;
-            if (assets == null || !assets.TryGetValue(name.ToLowerInvariant(), out bytes)) return null;
+            if (assets == null || !assets.TryGetValue(name.ToLowerInvariant(), out byte[] bytes)) return null;
             string shortName = Path.GetFileNameWithoutExtension(name);
             if (typeof(T) == typeof(AudioClip)) return AudioClip.FromWav(shortName, bytes) as T;
             if (typeof(T) == typeof(TextAsset)) return new TextAsset(System.Text.Encoding.UTF8.GetString(bytes)) { name = shortName } as T;
             return null;
         }
 
-        public void Unload(bool unloadAllLoadedObjects) { assets = null; }
+        public void Unload(bool unloadAllLoadedObjects) => assets = null;
     }
 
     // A GET of a file: or http(s): URL, done in the background; a coroutine waits on it.
@@ -130,12 +127,12 @@ namespace UnityEngine
             });
         }
 
-        public bool isDone { get { return request.IsCompleted; } }
-        public float progress { get { return isDone ? 1 : 0; } }
-        public override bool keepWaiting { get { return !isDone; } }
-        public string error { get { return !isDone ? null : request.IsFaulted ? request.Exception.InnerException.Message : failure; } }
-        public byte[] bytes { get { return isDone && error == null ? request.Result : new byte[0]; } }
-        public AssetBundle assetBundle { get { return error == null ? AssetBundle.FromZip("WWW", bytes) : null; } }
+        public bool isDone => request.IsCompleted;
+        public float progress => isDone ? 1 : 0;
+        public override bool keepWaiting => !isDone;
+        public string error => !isDone ? null : request.IsFaulted ? request.Exception.InnerException.Message : failure;
+        public byte[] bytes => isDone && error == null ? request.Result : new byte[0];
+        public AssetBundle assetBundle => isDone && error == null ? AssetBundle.FromZip("WWW", bytes) : null;
     }
 }
 
