@@ -4,6 +4,7 @@ namespace UnityEngine.UI
     public class Text : Behaviour
     {
         public string text { get; set; }
+        public Font font { get; set; } = new Font(); public int fontSize { get; set; } = 14;
         public override string Describe() { return string.IsNullOrEmpty(text) ? null : "\"" + text.Replace("\n", "\\n") + "\""; }
     }
 
