@@ -358,7 +358,8 @@ namespace UnityEngine
                 var d = c.Describe();
                 if (d == null) continue;
                 var p = t.position;
-                lines.Add($"{PathOf(t)}  {d}  @ ({p.x:0}, {p.y:0}, {p.z:0})");
+                float z = t.eulerAngles.z;
+                lines.Add($"{PathOf(t)}  {d}  @ ({p.x:0}, {p.y:0}, {p.z:0})" + (Math.Abs(z) > 0.5f && Math.Abs(z - 360) > 0.5f ? $" rot {z:0}" : ""));
             }
             foreach (var child in t.children.ToList()) DumpTree(child, lines);
         }
