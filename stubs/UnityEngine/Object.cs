@@ -57,7 +57,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type t) =>
             Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components)
-                .Where(c => t.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)).ToArray<Object>();
+                .Where(c => t.IsInstanceOfType(c)).ToArray<Object>();
     }
 
     public sealed class GameObject : Object

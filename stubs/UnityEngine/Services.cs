@@ -35,7 +35,7 @@ namespace UnityEngine
     {
         public bool orthographic = true;
         public float orthographicSize = 768;
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.tag == "MainCamera" || c.name == "MainCamera");
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && (c.tag == "MainCamera" || c.name == "MainCamera"));
         // One screen pixel is one world unit; the screen centre sits on the camera's x/y.
         public Vector3 ScreenToWorldPoint(Vector3 s)
         {
