@@ -56,6 +56,7 @@ public class tk2dUIManager
     tk2dUIItem pressed;
     tk2dUIScrollableArea dragged;
 
+#pragma warning disable CA2255 // hooks into the engine's frame when the stand-in assembly loads
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Hook()
     {
