@@ -26,7 +26,7 @@ public class tk2dUIItem : MonoBehaviour
     }
 }
 
-// Scrolls its content container vertically while a touch that pressed on its collider drags.
+// Scrolls its content container vertically while a touch drags that pressed on its collider (anywhere if it has none).
 public class tk2dUIScrollableArea : MonoBehaviour
 {
     public GameObject contentContainer;
@@ -74,7 +74,7 @@ public class tk2dUIManager
             pressed = HitTest(screen);
             dragged = null;
             foreach (var area in UnityEngine.Object.FindObjectsOfType<tk2dUIScrollableArea>())
-                if (Holds(area, screen)) { dragged = area; area.Grab(WorldPoint(area.transform, screen).y); break; }
+                if (area.GetComponent<Collider2D>() == null || Holds(area, screen)) { dragged = area; area.Grab(WorldPoint(area.transform, screen).y); break; }
             if (pressed != null) { pressed.Touch.position = screen; pressed.Down(); }
         }
         else if (Input.GetMouseButton(0))
@@ -103,17 +103,9 @@ public class tk2dUIManager
     static bool Holds(Component c, Vector2 screen)
     {
         var col = c.GetComponent<Collider2D>();
-        return col != null && col.enabled && col.OverlapPoint(WorldPoint(c.transform, screen));
+        return col != null && col.OverlapPoint(WorldPoint(c.transform, screen));
     }
 
-    // The touch in the world of the camera that shows the object: an ancestor camera, else the main one.
-    static Vector3 WorldPoint(Transform t, Vector2 screen)
-    {
-        for (var p = t; p != null; p = p.parent)
-        {
-            var cam = p.GetComponent<Camera>();
-            if (cam != null) return cam.ScreenToWorldPoint(screen);
-        }
-        return Camera.main.ScreenToWorldPoint(screen);
-    }
+    // The touch in the world of the camera that shows the object (the managers' UI lives under their own cameras).
+    static Vector3 WorldPoint(Transform t, Vector2 screen) => Engine.CameraFor(t).ScreenToWorldPoint(screen);
 }
