@@ -74,7 +74,7 @@ public class tk2dUIManager
             pressed = HitTest(screen);
             dragged = null;
             foreach (var area in UnityEngine.Object.FindObjectsOfType<tk2dUIScrollableArea>())
-                if (area.GetComponent<Collider2D>() == null || Holds(area, screen)) { dragged = area; area.Grab(WorldPoint(area.transform, screen).y); break; }
+                if (area.enabled && (area.GetComponent<Collider2D>() == null || Holds(area, screen))) { dragged = area; area.Grab(WorldPoint(area.transform, screen).y); break; }
             if (pressed != null) { pressed.Touch.position = screen; pressed.Down(); }
         }
         else if (Input.GetMouseButton(0))
@@ -96,7 +96,7 @@ public class tk2dUIManager
     {
         tk2dUIItem best = null;
         foreach (var item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
-            if (Holds(item, screen) && (best == null || item.transform.position.z < best.transform.position.z)) best = item;
+            if (item.enabled && Holds(item, screen) && (best == null || item.transform.position.z < best.transform.position.z)) best = item;
         return best;
     }
 
