@@ -34,7 +34,8 @@ namespace UnityEngine
         // Clears every object, time, input and queue; the data folder stays. Stand-ins clear their own state on OnReset.
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
+            while (objects.Any(g => g.transform.parent is null)) // and what teardown code brings back (a singleton)
+                foreach (var go in objects.Where(g => g.transform.parent is null).ToList()) DestroyNow(go);
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
             Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
@@ -67,7 +68,6 @@ namespace UnityEngine
             Time.Advance();
             Input.BeginFrame();
             AndroidPlugins.Deliver();
-            EarlyUpdate?.Invoke();
             foreach (var mb in startPending.ToList())
             {
                 if (mb.destroyed) { startPending.Remove(mb); continue; }
@@ -76,6 +76,7 @@ namespace UnityEngine
                 mb.started = true;
                 Send(mb, "Start");
             }
+            EarlyUpdate?.Invoke(); // input handlers run in the Update phase: what they create starts next frame, as in Unity
             ForEachLive("Update");
             foreach (var co in coroutines.ToList()) Resume(co);
             coroutines.RemoveAll(c => c.done);
@@ -351,7 +352,7 @@ namespace UnityEngine
 
         static void DumpTree(Transform t, List<string> lines)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!t.gameObject.activeSelf || t.localScale.x == 0 || t.localScale.y == 0) return;
             foreach (var c in t.gameObject.components)
             {
                 if (c is Behaviour b && !b.enabled) continue;
