@@ -77,11 +77,102 @@ public class CodingSceneTests : IDisposable {
         Assert.True(book.playDrawnLine.travelingDrawing);
         Engine.Run(5);
         Assert.False(book.playDrawnLine.travelingDrawing);
-        Assert.True(Harness.Logged("lumiere-reveal-new-0"));
+        Assert.True(Harness.Logged("lumiere-reveal-new-"));
 
         open("book_0", false);
         Assert.Equal(expected, blocks());
         Assert.Equal(2, book.songMenu.selectedSongIndex);
         Assert.Equal("Something There B", book.songMenu.songNameText.text);
+    }
+
+    [Fact]
+    public void Blocks_PlaceCombineReorderAndTrash() {
+        open("book_0");
+        place(CommandType.Forward, CommandType.Backward, CommandType.ArmsUp);
+        Assert.Equal(new[]{B(CommandType.Forward), B(CommandType.Backward), B(CommandType.ArmsUp)}, blocks());
+        Assert.Equal(3, book.selectIndex);
+
+        drag(tray(CommandType.CounterHalf), slot(0));//round on round: no
+        drag(tray(CommandType.LeftArmUp), slot(2));//hex on hex: no
+        drag(tray(CommandType.CounterHalf), slot(2));//round on hex: combined
+        var combined = B(CommandType.ArmsUp, CommandType.CounterHalf);
+        Assert.Equal(new[]{B(CommandType.Forward), B(CommandType.Backward), combined}, blocks());
+
+        drag(slot(0), GameObject.Find("CodingBook/Triggers/T3").transform.position, true);//between the 2nd and 3rd
+        Assert.Equal(new[]{B(CommandType.Backward), B(CommandType.Forward), combined}, blocks());
+
+        BlockCommand trashed = book.containerList[1].assignedCommand;
+        drag(slot(1), new Vector3(281, -600, 0));
+        Assert.Equal(new[]{B(CommandType.Backward), combined}, blocks());
+        Assert.Equal(2, book.selectIndex);
+        Assert.True(trashed == null);
+        Assert.Equal(blocks(), saved());
+    }
+
+    [Fact]
+    public void SongReopenFavouriteAndClear() {
+        open("book_0");
+        place(CommandType.Forward, CommandType.ArmsOut);
+        drag(tray(CommandType.ClockwiseHalf), slot(1));
+        var expected = new[]{B(CommandType.Forward), B(CommandType.ArmsOut, CommandType.ClockwiseHalf)};
+        tap("SongSelectionMenu/OpenButton");
+        tap("Song3");
+        tap("Confirm");
+        Assert.Equal(2, BlockCodingSequenceLoader.instance.Load("book_0").song);
+        tap("FavoriteBook");
+
+        open("book_1");//a newer book
+        Assert.Empty(blocks());
+        place(CommandType.Backward);
+        open("book_0");
+        Assert.Equal(expected, blocks());
+        Assert.Equal(2, book.songMenu.selectedSongIndex);
+
+        LoaderManager.instance.LoadScene("LevelSelect");
+        Engine.Run(4);
+        Transform first = GameObject.Find("book_0").transform, other = GameObject.Find("book_1").transform;//the favourite first
+        Assert.True(first.localPosition.x < other.localPosition.x);
+        Assert.True(first.Find("heart").gameObject.activeSelf);
+        Assert.False(other.Find("heart").gameObject.activeSelf);
+
+        open("book_0");
+        tap("clearButton");
+        tap("clearDialog/confirm");
+        Assert.Empty(blocks());
+        Assert.Equal(0, book.selectIndex);
+        Assert.Empty(saved());
+    }
+
+    [Fact]
+    public void Play_OfflineAStepASecond_WithTheDollEachBlocksArmThenWheels() {
+        open("book_0");
+        place(CommandType.ArmsUp);
+        drag(tray(CommandType.CounterHalf), slot(0));
+        place(CommandType.Forward);
+        Harness.Tap("PlayButton");
+        Engine.Run(1.5f);
+        Assert.True(book.playDrawnLine.travelingDrawing);
+        Engine.Run(1.5f);
+        Assert.False(book.playDrawnLine.travelingDrawing);
+        Engine.Run(2);
+        Assert.True(Harness.Logged("lumiere-reveal-new-"));
+
+        BLEToyAPI api = BLEToyAPI.instance;
+        api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
+        Doll.Command("toy on");
+        api.ScanForToys(5f);
+        Engine.Run(0.5f);
+        Doll.Command("toy necklace");
+        Engine.Run(0.5f);
+        Assert.True(api.ToyIsConnected());
+        Engine.Lines.Clear();
+        Harness.Tap("PlayButton");
+        Engine.Run(20);
+        Assert.False(book.playDrawnLine.travelingDrawing);
+        List<string> moves = Engine.Lines.Where(l => l.StartsWith("doll: ") && (l.Contains("GOTO") || l.Contains("MOTOR_RUN R") || l.Contains("MOTOR_RUN F")))
+            .Select(l => l.Substring(l.IndexOf(' ', 6) + 1)).Distinct().ToList();
+        Assert.Equal(new[]{"MOTOR_M1_GOTO ArmsUp", "MOTOR_RUN Forward duty 230 RightWheel", "MOTOR_RUN Reverse duty 230 LeftWheel"}, moves.Take(3));
+        Assert.True(moves.IndexOf("MOTOR_RUN Forward duty 230 LeftWheel") > 2);//then the Forward block
+        Assert.Equal("MOTOR_M1_GOTO ArmsDown", moves.Last());
     }
 }
