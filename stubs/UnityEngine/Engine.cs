@@ -35,6 +35,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
+            foreach (var go in objects.ToList()) DestroyNow(go); // what the teardown created (a singleton's getter in OnDisable)
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
             Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
