@@ -57,7 +57,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type t) =>
             Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components)
-                .Where(c => t.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)).ToArray<Object>();
+                .Where(c => t.IsInstanceOfType(c)).ToArray<Object>();
     }
 
     public sealed class GameObject : Object
@@ -283,6 +283,7 @@ namespace UnityEngine
             var q = Quaternion.Euler(euler);
             if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
         }
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void Translate(Vector3 v, Space space = Space.Self) =>
             position += space == Space.Self ? TransformDirection(v) : v;
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
