@@ -53,7 +53,14 @@ public class DrawTests
         Engine.Run(0.5f);
     }
 
-    static void Finish() { Harness.Tap("FinishDrawingButton"); Engine.Run(2); }
+    // Lets the tutorial that is showing (its voice-over, its screen-wide clicker) end by itself.
+    static void Settle()
+    {
+        for (int i = 0; i < 60 * 60 && !string.IsNullOrEmpty(TutorialManager.instance.GetCurrentTutorial()); i++) Engine.Step();
+    }
+
+    static void Finish() { Harness.Tap("FinishDrawingButton"); Engine.Run(1); Settle(); }
+    static void AutoArms() { Harness.Tap("AutoArms"); Engine.Run(1); Settle(); }
 
     [Fact]
     public void Job_DrawAcceptFillPlayToTheEnd_Offline()
@@ -64,8 +71,7 @@ public class DrawTests
         Assert.True(game.drawPath.sparkles.Count(s => s.gameObject.activeSelf) >= game.drawPath.points.Count);
         Finish();
         Assert.True(game.slots.Count >= 3);
-        Harness.Tap("AutoArms");
-        Engine.Run(2);
+        AutoArms();
         Assert.All(game.slots, s => Assert.True(s.assigned));
         Harness.Tap("PlayDrawingButton");
         Engine.Run(1);
@@ -152,8 +158,7 @@ public class DrawTests
         Assert.Equal("block-dance-0", hex.transform.Find("icon").GetComponent<tk2dSprite>().sprite);
         Assert.Equal(home, gem.localPosition);
 
-        Harness.Tap("AutoArms");
-        Engine.Run(1);
+        AutoArms();
         Assert.All(game.slots, s => Assert.True(s.assigned));
         Assert.Equal(CommandType.ArmsDown, hex.type);
         Assert.Contains(round.type, new[] { CommandType.CounterFull, CommandType.CounterHalf, CommandType.ClockwiseFull, CommandType.ClockwiseHalf });
@@ -165,8 +170,7 @@ public class DrawTests
         var game = Open();
         Drag(LPath);
         Finish();
-        Harness.Tap("AutoArms");
-        Engine.Run(1);
+        AutoArms();
         Harness.Tap("PlayDrawingButton");
         var tracker = game.progressTracker.transform;
         var glowed = new HashSet<ConnectionSlot>();
@@ -201,8 +205,7 @@ public class DrawTests
         var game = Open(connected: true);
         Drag(LPath);
         Finish();
-        Harness.Tap("AutoArms");
-        Engine.Run(1);
+        AutoArms();
         int from = Engine.Lines.Count;
         Harness.Tap("PlayDrawingButton");
         Engine.Run(4);
