@@ -351,7 +351,7 @@ namespace UnityEngine
 
         static void DumpTree(Transform t, List<string> lines)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!t.gameObject.activeSelf || t.lossyScale.x == 0 || t.lossyScale.y == 0) return; // hidden, or scaled to nothing
             foreach (var c in t.gameObject.components)
             {
                 if (c is Behaviour b && !b.enabled) continue;
