@@ -47,7 +47,7 @@ namespace DG.Tweening
         {
             if (target is UnityEngine.Object o && o == null) { active = false; return dt; }
             if (delayed < delay) { delayed += dt; if (delayed < delay) return 0; dt = delayed - delay; }
-            if (!started) { started = true; startup?.Invoke(); onStart?.Invoke(); }
+            if (!started) { started = true; try { startup?.Invoke(); } catch (NullReferenceException) { active = false; return dt; } onStart?.Invoke(); } // safe mode: a tween whose target fails dies
             time += dt;
             float total = duration * loops;
             bool done = loops >= 0 && time >= total;
@@ -55,7 +55,7 @@ namespace DG.Tweening
             int cycle = Math.Min((int)p, loops < 0 ? int.MaxValue : loops - 1);
             float f = Math.Min(p - cycle, 1);
             if (loopType == LoopType.Yoyo && cycle % 2 == 1) f = 1 - f;
-            apply?.Invoke(Evaluate(f));
+            try { apply?.Invoke(Evaluate(f)); } catch (NullReferenceException) { active = false; return dt; }
             onUpdate?.Invoke();
             if (!done) return 0;
             active = false;
