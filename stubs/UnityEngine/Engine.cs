@@ -34,7 +34,8 @@ namespace UnityEngine
         // Clears every object, time, input and queue; the data folder stays. Stand-ins clear their own state on OnReset.
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
+            for (int pass = 0; pass < 3; pass++) // singletons that teardown (OnDisable/OnDestroy) makes again go too
+                foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
             Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
