@@ -34,7 +34,7 @@ namespace UnityEngine
         // Clears every object, time, input and queue; the data folder stays. Stand-ins clear their own state on OnReset.
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) if (go.transform.parent is null) DestroyNow(go);
+            while (objects.FirstOrDefault(g => g.transform.parent is null && !g.destroyed) is GameObject go) DestroyNow(go); // also what OnDisable/OnDestroy create
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
             Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();

@@ -1,0 +1,239 @@
+using System.Collections.Generic;
+using System.IO;
+using CuriousToyCore;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// Level select, the doll's connection and the pause on free play, from boot through Title's play button.
+public class LevelSelectTests
+{
+	const string Popup = "Toy Manager/ToyCamera/Anchor (MiddleCenter)/Connection Popup";
+	const string Necklace = "PushNecklaceTutorial(Clone)";
+	readonly string data = Harness.NewDataDir();
+	readonly List<string> seen = new List<string>();
+
+	static string Status => GameObject.Find("Toy Manager/ToyCamera/Anchor (UpperRight)/ConnectionStatus/text").GetComponent<Text>().text;
+	static string Tutorial => TutorialManager.instance.GetCurrentTutorial();
+	string Save => File.ReadAllText(data + "/localuser/SaveGame.json");
+
+	// A fresh install (the game's statics as at app start): boot, Title, play.
+	void ToLevelSelect(System.Action atTitle = null)
+	{
+		SaveManager.ShowConnectionPopup = true;
+		SaveManager.DollOfflineMode = SaveManager.CogsworthIntroPlayed = false;
+		Doll.Install();
+		Harness.Boot(data);
+		atTitle?.Invoke();
+		Engine.Run(8);
+		Harness.Tap("PlayButton");
+		Engine.Run(4);
+	}
+
+	// Offline, past the level select tutorials.
+	void ToSplitScreen(System.Action atTitle = null)
+	{
+		ToLevelSelect(atTitle);
+		Harness.Tap(Popup + "/OfflineButton");
+		Engine.Run(10);
+	}
+
+	// Runs frames, noting each new status text.
+	void Run(float seconds)
+	{
+		for (int i = 0; i < seconds * 60; i++)
+		{
+			Engine.Step();
+			if (seen.Count == 0 || seen[^1] != Status) seen.Add(Status);
+		}
+	}
+
+	void Connect()
+	{
+		ToLevelSelect();
+		Harness.Tap(Popup + "/OnlineButton");
+		Run(0.5f);
+		Doll.Command("toy on");
+		Run(1);
+		Doll.Command("toy necklace");
+		Run(1);
+	}
+
+	[Fact]
+	public void FirstVisitPopup_OfflineButtonSavesNoDoll_AndStartsTheLevelSelectTutorial()
+	{
+		ToLevelSelect();
+		Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+		Assert.True(Harness.Logged("[sound] VO 0.1"));
+		Harness.Tap(Popup + "/OfflineButton");
+		Engine.Run(1);
+		Assert.Null(GameObject.Find(Popup));
+		Assert.True(SaveManager.DollOfflineMode);
+		Assert.Contains("\"doll-no\":\"true\"", Save);
+		Assert.Equal("tut-intro-offline-1", Tutorial);
+		Engine.Run(3);
+		Assert.Equal("tut-levelselect-1", Tutorial);
+	}
+
+	[Fact]
+	public void OnlineButtonSearchesFindsPairs_AndTheNecklaceConnects()
+	{
+		Connect();
+		Assert.Equal(new[] { "Searching...", "Connecting...", "Press Necklace...", "Connected" }, seen);
+		Assert.True(Harness.Logged("ID: tut-intro-2"));
+		Assert.Equal("tut-intro-3", Tutorial);
+		Assert.Null(GameObject.Find(Necklace));
+		Assert.Equal("connection-on", GameObject.Find("Toy Manager/ToyCamera/Anchor (UpperRight)/ConnectionStatus/status").GetComponent<tk2dSprite>().sprite);
+		Assert.True(Harness.Logged("doll: 0x8000 MOTOR_M1_GOTO ArmsDown"));
+		Assert.Contains("\"toy-connected\":\"true\"", Save);
+		Assert.Equal(Doll.Id, BLEToyAPI.instance.LastConnectedToyID());
+		Run(6);
+		Assert.Equal("tut-levelselect-1", Tutorial);
+	}
+
+	[Theory]
+	[InlineData(false, "Toy not found", true)]
+	[InlineData(true, "Check Permissions", false)]
+	public void SearchWithoutDollOrPermission_SaysWhy(bool deny, string status, bool popupAgain)
+	{
+		ToLevelSelect();
+		if (deny) Doll.Command("permission deny");
+		Harness.Tap(Popup + "/OnlineButton");
+		Run(8);
+		Assert.Equal(status, seen[^1]);
+		Assert.Equal(popupAgain, GameObject.Find(Popup) != null);
+	}
+
+	// A doll seen but gone before it answers, or one whose necklace nobody presses: ten seconds, then given up.
+	[Theory]
+	[InlineData(true, "Connecting...")]
+	[InlineData(false, "Press Necklace...")]
+	public void ConnectionAndPairingTimeOut(bool goneAtOnce, string waiting)
+	{
+		ToLevelSelect();
+		Harness.Tap(Popup + "/OnlineButton");
+		Run(0.5f);
+		Doll.Command("toy on");
+		if (goneAtOnce) Doll.Command("toy off");
+		Run(9.5f);
+		Assert.Equal(waiting, Status);
+		Run(1.5f);
+		Assert.Equal("Disconnected", Status);
+		Assert.Null(GameObject.Find(Necklace));
+		Assert.False(SaveManager.CheckToyConnected());
+		Assert.Equal("tut-intro-offline-1", Tutorial);
+	}
+
+	[Fact]
+	public void DisconnectDuringPairing_GivesUpAtOnce()
+	{
+		ToLevelSelect();
+		Harness.Tap(Popup + "/OnlineButton");
+		Run(0.5f);
+		Doll.Command("toy on");
+		Run(1);
+		Doll.Command("toy off");
+		Run(1);
+		Assert.Equal(new[] { "Searching...", "Connecting...", "Press Necklace...", "Disconnected" }, seen);
+		Assert.Null(GameObject.Find(Necklace));
+		Assert.Equal(ToyManager.ConnectionStatus.Disconnected, ToyManager.instance.status);
+		Assert.False(SaveManager.CheckToyConnected());
+	}
+
+	// Potts and Lumiere come in with their tutorials, whose second one points the hand at the book to open.
+	[Theory]
+	[InlineData("SliderLeft", "Pots_Menu/potts_book", 0f, "tut-potts-1", "tut-potts-2")]
+	[InlineData("SliderMiddle", "Lumiere_Menu/Content/shelf_0/books/new_book_1", -660f, "tut-lumiere-1", "tut-lumiere-2")]
+	public void SliderBringsItsMenuWithItsTutorials(string slider, string book, float bookX, string first, string second)
+	{
+		ToSplitScreen();
+		Harness.Tap(slider);
+		Assert.Equal(first, Tutorial);
+		Engine.Run(6);
+		Assert.Equal(bookX, GameObject.Find(book).transform.position.x, 1);
+		Assert.True(GameObject.Find(book).GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(second, Tutorial);
+		Assert.NotNull(GameObject.Find("Tutorial Manager/TutorialCamera/Anchor (MiddleCenter)/Hand"));
+	}
+
+	[Fact]
+	public void CogsworthSaysHisIntro_ThenLoadsDraw()
+	{
+		ToSplitScreen();
+		Harness.Tap("SliderRight");
+		Engine.Run(1.5f);
+		Assert.Equal(0, GameObject.Find("Clockswoth_Menu").transform.position.x, 1);
+		Assert.True(Harness.Logged("[sound] VO 3.1"));
+		Assert.False(Harness.Logged("[scene] Draw"));
+		Engine.Run(4);
+		Assert.True(Harness.Logged("[scene] Draw"));
+	}
+
+	[Fact]
+	public void BackReturnsToSplitScreen_ThenToTitle()
+	{
+		ToSplitScreen();
+		SaveManager.AddSectionComplete("lumiere-menu");
+		Transform content = GameObject.Find("Lumiere_Menu/Content").transform;
+		float preview = content.localScale.x;
+		Harness.Tap("SliderMiddle");
+		Engine.Run(1.5f);
+		Assert.Equal(1, content.localScale.x, 2);
+		Harness.Tap("BackButton");
+		Engine.Run(1.5f);
+		Assert.Equal(preview, content.localScale.x, 2);
+		Assert.Equal(-1024 / 3f, GameObject.Find("SliderLeft").transform.position.x, 1);
+		Assert.Equal(1024 / 3f, GameObject.Find("SliderRight").transform.position.x, 1);
+		Assert.Equal(1, GameObject.Find("SliderMiddle/icon").GetComponent<tk2dSprite>().color.a, 2);
+		Harness.Tap("BackButton");
+		Engine.Run(4);
+		Assert.Equal("Title", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void FreePlayPausesTheGame_AndItsPlayButtonEndsIt()
+	{
+		Connect();
+		Run(8);
+		Doll.Command("toy freeplay");
+		Engine.Run(0.5f);
+		Assert.True(PauseManager.instance.gamePaused);
+		float time = Time.time;
+		Engine.Run(1);
+		Assert.Equal(time, Time.time);
+		Harness.Tap("Pause Manager/PauseCamera/Anchor (MiddleCenter)/PlayButton");
+		Engine.Run(1);
+		Assert.False(PauseManager.instance.gamePaused);
+		Assert.True(Harness.Logged("doll: 0x60FF HL_STOP_SEQ All"));
+		Assert.True(Harness.Logged("App Paused - Free Play Mode {Time: 0 to 10 seconds}"));
+		Assert.Null(GameObject.Find("Pause Manager/PauseCamera"));
+		Assert.True(Time.time > time);
+	}
+
+	// Lumiere's shelves put favourites first; a new book in a full library takes the name of the oldest, which goes.
+	[Fact]
+	public void LibraryShowsFavouritesFirst_AndNewBookReplacesTheOldest()
+	{
+		BlockCodingSequenceLoader loader = null;
+		ToSplitScreen(() => {
+			loader = new GameObject("books").AddComponent<BlockCodingSequenceLoader>();
+			foreach (var (name, time) in new[] { ("book_0", 10), ("book_1", 20), ("book_2", 30) })
+				loader.SaveNewBook(new BookData { name = name, time = time, song = 1, color = 2 });
+			loader.MarkFavorite("book_0");
+		});
+
+		float X(string book) => GameObject.Find(book).transform.localPosition.x;
+		Assert.True(X("book_0") < X("book_2") && X("book_2") < X("book_1"));
+		Assert.True(GameObject.Find("book_0").transform.Find("heart").gameObject.activeSelf);
+		GameObject.Find("Lumiere_Menu").GetComponent<BlockCodingSequenceLoader>().maxBooks = 3;
+		Harness.Tap("SliderMiddle");
+		Engine.Run(6);
+		Harness.Tap("Lumiere_Menu/Content/shelf_0/books/new_book_1");
+		Engine.Run(1.5f);
+		Assert.Equal(new[] { "book_0", "book_1", "book_2" }, loader.GetBooks());
+		Assert.NotEqual(20, loader.Load("book_1").time);
+		Assert.NotEqual(loader.getBookColor("book_2"), loader.getBookColor("book_1"));
+		Assert.True(Harness.Logged("[scene] Coding"));
+	}
+}
