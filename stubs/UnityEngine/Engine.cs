@@ -351,14 +351,15 @@ namespace UnityEngine
 
         static void DumpTree(Transform t, List<string> lines)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!t.gameObject.activeSelf || t.lossyScale.x == 0 || t.lossyScale.y == 0) return; // hidden, or scaled to nothing
             foreach (var c in t.gameObject.components)
             {
                 if (c is Behaviour b && !b.enabled) continue;
                 var d = c.Describe();
                 if (d == null) continue;
                 var p = t.position;
-                lines.Add($"{PathOf(t)}  {d}  @ ({p.x:0}, {p.y:0}, {p.z:0})");
+                float z = t.eulerAngles.z;
+                lines.Add($"{PathOf(t)}  {d}  @ ({p.x:0}, {p.y:0}, {p.z:0})" + (Math.Abs(z) > 0.5f && Math.Abs(z - 360) > 0.5f ? $" rot {z:0}" : ""));
             }
             foreach (var child in t.children.ToList()) DumpTree(child, lines);
         }
