@@ -202,6 +202,8 @@ public class LevelSelectTests
 		float time = Time.time;
 		Engine.Run(1);
 		Assert.Equal(time, Time.time);
+		// the pause menu fades in on unscaled time while the game's time stands still
+		Assert.Equal(0.7f, GameObject.Find("Pause Manager/PauseCamera/Anchor (MiddleCenter)/Fade").GetComponent<tk2dSlicedSprite>().color.a, 2);
 		Harness.Tap("Pause Manager/PauseCamera/Anchor (MiddleCenter)/PlayButton");
 		Engine.Run(1);
 		Assert.False(PauseManager.instance.gamePaused);
