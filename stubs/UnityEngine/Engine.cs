@@ -34,8 +34,7 @@ namespace UnityEngine
         // Clears every object, time, input and queue; the data folder stays. Stand-ins clear their own state on OnReset.
         public static void Reset()
         {
-            while (objects.Any(g => g.transform.parent is null)) // and what teardown code brings back (a singleton)
-                foreach (var go in objects.Where(g => g.transform.parent is null).ToList()) DestroyNow(go);
+            while (objects.FirstOrDefault(g => g.transform.parent is null && !g.destroyed) is GameObject go) DestroyNow(go); // also what OnDisable/OnDestroy create
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
             Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
@@ -352,7 +351,7 @@ namespace UnityEngine
 
         static void DumpTree(Transform t, List<string> lines)
         {
-            if (!t.gameObject.activeSelf || t.localScale.x == 0 || t.localScale.y == 0) return;
+            if (!t.gameObject.activeSelf || t.lossyScale.x == 0 || t.lossyScale.y == 0) return; // hidden, or scaled to nothing
             foreach (var c in t.gameObject.components)
             {
                 if (c is Behaviour b && !b.enabled) continue;
