@@ -299,7 +299,6 @@ namespace UnityEngine
             switch (co.wait)
             {
                 case WaitForSeconds w when Time.time < co.resumeAt: return;
-                case WaitForSecondsRealtime w when Time.unscaledTime < co.resumeAt: return;
                 case Coroutine c when !c.done: return;
                 case AsyncOperation op when !op.isDone: return;
             }
@@ -317,7 +316,6 @@ namespace UnityEngine
                 co.wait = y;
                 co.frame = FrameCount;
                 if (y is WaitForSeconds ws) co.resumeAt = Time.time + ws.seconds;
-                if (y is WaitForSecondsRealtime wr) co.resumeAt = Time.unscaledTime + wr.seconds;
                 return;
             }
             co.done = true;
@@ -394,12 +392,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -412,7 +404,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Time
@@ -422,9 +413,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float fixedDeltaTime => Engine.FrameTime;
         public static int frameCount => Engine.FrameCount;
         internal static void Reset() { timeScale = 1; deltaTime = unscaledDeltaTime = time = unscaledTime = 0; }
         internal static void Advance()
@@ -441,11 +429,8 @@ namespace UnityEngine
         public static void Log(object message) => Engine.Log(message?.ToString() ?? "Null");
         public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Engine.Log("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Engine.Log("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogException(Exception e) => LogError(e);
         public static void DrawLine(Vector3 a, Vector3 b) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
     }

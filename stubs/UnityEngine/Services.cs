@@ -33,8 +33,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
-        public float orthographicSize = 768;
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && (c.tag == "MainCamera" || c.name == "MainCamera"));
         // One screen pixel is one world unit; the screen centre sits on the camera's x/y.
         public Vector3 ScreenToWorldPoint(Vector3 s)
@@ -53,7 +51,6 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
         public bool OverlapPoint(Vector2 point) => enabled && gameObject.activeInHierarchy && transform.lossyScale.x != 0 && transform.lossyScale.y != 0 &&
             Contains((Vector2)transform.InverseTransformPoint(point) - offset);
         protected abstract bool Contains(Vector2 local);
@@ -77,7 +74,6 @@ namespace UnityEngine
     {
         public static string persistentDataPath => Engine.DataDir;
         public static string streamingAssetsPath => Path.Combine(Engine.Root, "StreamingAssets");
-        public static string dataPath => Engine.Root;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static int targetFrameRate { get; set; } = 60;
         public static string loadedLevelName => Engine.sceneName;
@@ -91,8 +87,6 @@ namespace UnityEngine
         public static class SceneManager
         {
             public static Scene GetActiveScene() => new Scene { name = Engine.sceneName };
-            public static void LoadScene(string name) => Engine.QueueScene(name);
-            public static AsyncOperation LoadSceneAsync(string name) => Engine.QueueScene(name);
         }
     }
 
@@ -106,7 +100,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => Activator.CreateInstance<T>();
     }
 
     public class Texture : Object
@@ -186,7 +179,6 @@ namespace UnityEngine
         public static int GetInt(string k, int d = 0) => values.TryGetValue(k, out var v) ? int.Parse(v) : d;
         public static float GetFloat(string k, float d = 0) => values.TryGetValue(k, out var v) ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : d;
         public static bool HasKey(string k) => values.ContainsKey(k);
-        public static void DeleteKey(string k) { values.Remove(k); Save(); }
         public static void DeleteAll() { values.Clear(); if (File.Exists(FilePath)) File.Delete(FilePath); }
     }
 
@@ -194,7 +186,6 @@ namespace UnityEngine
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Toy", "Pause", "Loader", "Tutorial" };
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
@@ -209,14 +200,5 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute(float h = 8) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute(int a = 3, int b = 3) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute(int l = 3) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
 }
