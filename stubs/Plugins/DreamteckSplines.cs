@@ -16,10 +16,8 @@ namespace Dreamteck.Splines
     public class Spline
     {
         public enum Type { BSpline }
-        public Type type;
-        public double precision;
         public SplinePoint[] points = new SplinePoint[0];
-        public Spline(Type type, double precision) { this.type = type; this.precision = precision; }
+        public Spline(Type type, double precision) { }
     }
 
     public class SplineComputer : MonoBehaviour

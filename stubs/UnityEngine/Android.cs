@@ -37,8 +37,6 @@ namespace UnityEngine
         public T Call<T>(string method, params object[] args) => Wrap<T>(plugin.Call(method, args));
         public void Call(string method, params object[] args) => plugin.Call(method, args);
         public T GetStatic<T>(string field) => Wrap<T>(plugin.GetStatic(field));
-        public T CallStatic<T>(string method, params object[] args) => Call<T>(method, args);
-        public void CallStatic(string method, params object[] args) => plugin.Call(method, args);
         static T Wrap<T>(object v) => v is IAndroidPlugin p && typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(p) : (T)v;
     }
 

@@ -138,10 +138,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
-    }
+    public class AudioMixerGroup : Object { }
 
     // A mixer from its settings file: its group paths ("Master/Music") and its exposed parameters, each starting at 0 dB.
     public class AudioMixer : Object
@@ -153,7 +150,7 @@ namespace UnityEngine.Audio
 
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            made ??= groups.Select(g => new AudioMixerGroup { name = g.Substring(g.LastIndexOf('/') + 1), audioMixer = this }).ToArray();
+            made ??= groups.Select(g => new AudioMixerGroup { name = g.Substring(g.LastIndexOf('/') + 1) }).ToArray();
             return made.Where((g, i) => groups[i].Contains(subPath)).ToArray();
         }
 

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetColor(string name, Color c) => colors[name] = c;
     }
@@ -16,7 +15,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material materialField;
-        public bool enabled = true;
         public int sortingOrder;
         public Material material { get => materialField ??= new Material(); set => materialField = value; }
     }
@@ -25,7 +23,7 @@ namespace UnityEngine
     public class MeshFilter : Component { }
     public class ParticleSystemRenderer : Renderer { }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear }
 
     public class ParticleSystem : Component
     {
@@ -42,8 +40,8 @@ namespace UnityEngine
         public override string Describe() => isPlaying ? "particles" : null;
     }
 
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieControlMode { Hidden }
+    public enum FullScreenMovieScalingMode { AspectFill }
 
     public static class Handheld
     {

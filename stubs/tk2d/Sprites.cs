@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
 {
-    public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+    public enum Anchor { MiddleCenter }
 
     public string sprite;
     public Color color = Color.white;
