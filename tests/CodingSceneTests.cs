@@ -157,14 +157,7 @@ public class CodingSceneTests : IDisposable {
         Engine.Run(2);
         Assert.True(Harness.Logged("lumiere-reveal-new-"));
 
-        BLEToyAPI api = BLEToyAPI.instance;
-        api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
-        Doll.Command("toy on");
-        api.ScanForToys(5f);
-        Engine.Run(0.5f);
-        Doll.Command("toy necklace");
-        Engine.Run(0.5f);
-        Assert.True(api.ToyIsConnected());
+        Harness.ConnectDoll();
         Engine.Lines.Clear();
         Harness.Tap("PlayButton");
         Engine.Run(20);

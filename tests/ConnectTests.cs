@@ -208,14 +208,7 @@ public class ConnectTests
 	public void ConnectedDoll_ReceivesTheDancesWheelAndArmCommands()
 	{
 		FeetPath path = Open("rose", "connect", "connect-end", "connect-play");
-		BLEToyAPI api = BLEToyAPI.instance;
-		api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
-		Doll.Command("toy on");
-		api.ScanForToys(5f);
-		Engine.Run(0.5f);
-		Doll.Command("toy necklace");
-		Engine.Run(0.5f);
-		Assert.True(api.ToyIsConnected());
+		Harness.ConnectDoll();
 		TraceAll(Dots(path));
 		Engine.Run(1);
 		Fill(path, "LeftArmOut", "CounterHalf", "ArmsUp", "ClockwiseHalf", "ArmsDown");

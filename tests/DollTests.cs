@@ -17,17 +17,6 @@ public class DollTests
 		return api;
 	}
 
-	static void Connect(BLEToyAPI api)
-	{
-		api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
-		Doll.Command("toy on");
-		api.ScanForToys(5f);
-		Engine.Run(0.2f);
-		Doll.Command("toy necklace");
-		Engine.Run(0.2f);
-		Assert.True(api.ToyIsConnected());
-	}
-
 	static bool Sent(int word) { return Engine.Lines.Any(l => l.StartsWith("doll: 0x" + word.ToString("X4"))); }
 
 	[Fact]
@@ -70,7 +59,7 @@ public class DollTests
 	public void Commands_AreTheWordsTheEnumsDefine()
 	{
 		BLEToyAPI api = Start();
-		Connect(api);
+		Harness.ConnectDoll();
 		api.PlayAudioSequence(BLEToyAudioPhrase.eP792);
 		Assert.True(Sent((int)BLEToyHighLevelCommand.HL_HL_SEQ | (int)BLEToyHLSequences.SequenceForPhrase(BLEToyAudioPhrase.eP792)));
 		api.MotorRun(BLEToyMotor.RightWheel, BLEToyMotorState.Run, 1f, BLEToyMotorDirection.Forward);
@@ -85,7 +74,7 @@ public class DollTests
 	public void WheelSteps_ArriveWhileAWheelRuns_FasterWithPower_NoneAfterBrake()
 	{
 		BLEToyAPI api = Start();
-		Connect(api);
+		Harness.ConnectDoll();
 		List<BLEToyMotorDirection> steps = new List<BLEToyMotorDirection>();
 		api.toyInput.OnWheelMoved += (motor, direction, n) => { if (motor == BLEToyMotor.LeftWheel) steps.Add(direction); };
 

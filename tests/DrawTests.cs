@@ -15,17 +15,7 @@ public class DrawTests
     {
         Doll.Install();
         Harness.Boot();
-        if (connected)
-        {
-            var api = BLEToyAPI.instance;
-            api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
-            Doll.Command("toy on");
-            api.ScanForToys(5f);
-            Engine.Run(0.5f);
-            Doll.Command("toy necklace");
-            Engine.Run(0.5f);
-            Assert.True(api.ToyIsConnected());
-        }
+        if (connected) Harness.ConnectDoll();
         Engine.Run(1);
         LoaderManager.instance.LoadScene("Draw");
         Engine.Run(2);

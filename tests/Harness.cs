@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using CuriousToyCore;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +33,20 @@ static class Harness
     public static Vector2 ScreenOf(GameObject go) => Engine.CameraFor(go.transform).WorldToScreenPoint(go.transform.position);
 
     public static void Tap(string path) => Click(ScreenOf(GameObject.Find(path) ?? throw new Exception("no object " + path)));
+
+    // Connects the doll stand-in through the SDK: scan, the doll found, pairing, the necklace pressed.
+    public static BLEToyAPI ConnectDoll()
+    {
+        var api = BLEToyAPI.instance;
+        api.OnToyDiscovered += toy => api.ConnectToToy(toy.id);
+        Doll.Command("toy on");
+        api.ScanForToys(5f);
+        Engine.Run(0.5f);
+        Doll.Command("toy necklace");
+        Engine.Run(0.5f);
+        Assert.True(api.ToyIsConnected());
+        return api;
+    }
 
     public static bool Logged(string text) => Engine.Lines.Exists(l => l.Contains(text));
 }

@@ -16,6 +16,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Func<object[], IAndroidPlugin>> factories = new Dictionary<string, Func<object[], IAndroidPlugin>>();
         static readonly List<(string go, string method, string text)> messages = new List<(string, string, string)>();
 
+        static AndroidPlugins() => AndroidSystem.Register();
         public static void Register(string javaClass, Func<object[], IAndroidPlugin> factory) => factories[javaClass] = factory;
         internal static IAndroidPlugin Create(string javaClass, object[] args) =>
             factories.TryGetValue(javaClass, out var f) ? f(args) : throw new Exception("java.lang.ClassNotFoundException: " + javaClass);

@@ -37,7 +37,7 @@ namespace UnityEngine
             while (objects.FirstOrDefault(g => g.transform.parent is null && !g.destroyed) is GameObject go) DestroyNow(go); // also what OnDisable/OnDestroy create
             objects.Clear(); startPending.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingScene = null; sceneName = ""; FrameCount = 0; Lines.Clear();
-            Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload(); AndroidSystem.Register();
+            Time.Reset(); Input.Reset(); Resources.Clear(); PlayerPrefs.Reload();
             OnReset?.Invoke();
         }
 
