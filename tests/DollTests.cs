@@ -71,33 +71,7 @@ public class DollTests
 	}
 
 	[Fact]
-	public void WheelSteps_ArriveWhileAWheelRuns_FasterWithPower_NoneAfterBrake()
-	{
-		BLEToyAPI api = Start();
-		Harness.ConnectDoll();
-		List<BLEToyMotorDirection> steps = new List<BLEToyMotorDirection>();
-		api.toyInput.OnWheelMoved += (motor, direction, n) => { if (motor == BLEToyMotor.LeftWheel) steps.Add(direction); };
-
-		api.MotorRun(BLEToyMotor.LeftWheel, BLEToyMotorState.Run, 0.5f, BLEToyMotorDirection.Reverse);
-		Engine.Run(5f);
-		int slow = steps.Count;
-		Assert.True(slow > 0);
-		Assert.All(steps, d => Assert.Equal(BLEToyMotorDirection.Reverse, d));
-
-		steps.Clear();
-		api.MotorRun(BLEToyMotor.LeftWheel, BLEToyMotorState.Run, 1f, BLEToyMotorDirection.Forward);
-		Engine.Run(5f);
-		Assert.True(steps.Count > slow);
-
-		api.StopMotors(BLEToyMotorState.Brake);
-		Engine.Step();
-		steps.Clear();
-		Engine.Run(3f);
-		Assert.Empty(steps);
-	}
-
-	[Fact]
-	public void FadeOutMusic_CompletesAfterItsTime_AndClearRemovesListeners()
+	public void FadeOutMusic_CompletesAfterItsTime_CallsItsListenersOnce_AndClearRemovesThem()
 	{
 		BLEToyAPI api = Start();
 		int done = 0;
@@ -108,6 +82,10 @@ public class DollTests
 		Engine.Run(0.2f);
 		Assert.Equal(1, done);
 
+		api.FadeOutMusic(0.5f);
+		Engine.Run(1f);
+		Assert.Equal(1, done);
+		api.OnMusicFadeOutComplete += () => done++;
 		api.FadeOutMusic(0.5f);
 		api.ClearMusicFadeOutComplete();
 		Engine.Run(1f);

@@ -218,6 +218,15 @@ public class DrawTests
         for (int i = 0; i < 120 && line.travelingDrawing; i++) Engine.Run(1);
         Assert.Equal(1f, line.playProgress);
         Assert.True(step < line.stepList.Count - 1);
+
+        // a second play: each play's end brings one reaction phrase
+        Engine.Run(3);
+        Harness.Tap("PlayDrawingButton");
+        Engine.Run(1);
+        Assert.True(line.travelingDrawing);
+        for (int i = 0; i < 120 && line.travelingDrawing; i++) Engine.Run(1);
+        Engine.Run(3);
+        Assert.Equal(2, Engine.Lines.Skip(from).Count(l => l.Contains("HL_HL_SEQ eHLS_App")));
     }
 
     [Fact]

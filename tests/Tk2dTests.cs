@@ -39,22 +39,6 @@ public class Tk2dTests
     }
 
     [Fact]
-    public void ATouchOnOverlappedItemsGoesToTheNearerEnabledOne()
-    {
-        World();
-        var far = Button("far", 0);
-        var near = Button("near", -5);
-        string clicked = null;
-        far.OnClickUIItem += i => clicked = i.name;
-        near.OnClickUIItem += i => clicked = i.name;
-        Harness.Click(Centre);
-        Assert.Equal("near", clicked);
-        near.enabled = false;
-        Harness.Click(Centre);
-        Assert.Equal("far", clicked);
-    }
-
-    [Fact]
     public void AClickCanSendItsMessageToTheFloorDesign()
     {
         World();

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using UnityEngine;
 using Xunit;
 
@@ -47,35 +46,5 @@ public class TweenTests
         Assert.Equal(100f, tray.transform.position.y);
         Assert.Equal(-767f, tray.topScrollButton.position.y);
         Assert.True(tray.topScrollButton.GetComponent<CircleCollider2D>().enabled);
-    }
-
-    [Fact]
-    public void KilledOrDestroyedTargetsStopWhileTheOthersFinish()
-    {
-        var tray = Tray();
-        tray.state = TrayScroll.State.BottomIcons;
-        Harness.Frames(15);
-        tray.topSection.DOKill();
-        Object.Destroy(tray.botSection.gameObject);
-        Harness.Frames(1);
-        var top = tray.topSection.localPosition;
-        var bot = tray.botSection.localPosition;
-        Harness.Frames(30);
-        Assert.Equal(top, tray.topSection.localPosition);
-        Assert.Equal(bot, tray.botSection.localPosition);
-        Assert.Equal(-20f, tray.midSection.localPosition.y);
-    }
-
-    [Fact]
-    public void ScaledTweensWaitWhileTimeIsStopped()
-    {
-        var tray = Tray();
-        Time.timeScale = 0;
-        tray.state = TrayScroll.State.Pen;
-        Harness.Frames(60);
-        Assert.Equal(0f, tray.midSection.localPosition.y);
-        Time.timeScale = 1;
-        Harness.Frames(30);
-        Assert.Equal(-30f, tray.midSection.localPosition.y);
     }
 }

@@ -91,7 +91,9 @@ public class BLEToyAPI : MonoBehaviour
 		if (fadeTimeLeft > 0 && (fadeTimeLeft -= Time.unscaledDeltaTime) <= 0)
 		{
 			sequenceQueue.StopAndClear(BLEToyStopSequenceFlag.HLSequence | BLEToyStopSequenceFlag.AudioPlayList);
-			OnMusicFadeOutComplete?.Invoke();
+			var listeners = OnMusicFadeOutComplete;
+			OnMusicFadeOutComplete = null;
+			listeners?.Invoke();
 		}
 	}
 
