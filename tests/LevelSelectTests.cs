@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CuriousToyCore;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -195,22 +196,29 @@ public class LevelSelectTests
 	public void FreePlayPausesTheGame_AndItsPlayButtonEndsIt()
 	{
 		Connect();
-		Run(8);
+		Run(12);
 		Doll.Command("toy freeplay");
 		Engine.Run(0.5f);
 		Assert.True(PauseManager.instance.gamePaused);
 		float time = Time.time;
+		int from = Engine.Lines.Count;
+		Harness.Tap("BackButton"); // beneath the pause menu: reaches nothing
 		Engine.Run(1);
+		Assert.DoesNotContain(Engine.Lines.Skip(from), l => l.StartsWith("Analytics screen"));
 		Assert.Equal(time, Time.time);
 		// the pause menu fades in on unscaled time while the game's time stands still
 		Assert.Equal(0.7f, GameObject.Find("Pause Manager/PauseCamera/Anchor (MiddleCenter)/Fade").GetComponent<tk2dSlicedSprite>().color.a, 2);
+		LoaderManager.instance.LoadScene("Title"); // a load started while paused
+		Engine.Run(18);
 		Harness.Tap("Pause Manager/PauseCamera/Anchor (MiddleCenter)/PlayButton");
 		Engine.Run(1);
 		Assert.False(PauseManager.instance.gamePaused);
 		Assert.True(Harness.Logged("doll: 0x60FF HL_STOP_SEQ All"));
-		Assert.True(Harness.Logged("App Paused - Free Play Mode {Time: 0 to 10 seconds}"));
+		Assert.True(Harness.Logged("App Paused - Free Play Mode {Time: 11 to 30 seconds}"));
 		Assert.Null(GameObject.Find("Pause Manager/PauseCamera"));
 		Assert.True(Time.time > time);
+		Engine.Run(3);
+		Assert.Equal("Title", SceneManager.GetActiveScene().name);
 	}
 
 	// Lumiere's shelves put favourites first; a new book in a full library takes the name of the oldest, which goes.

@@ -71,7 +71,7 @@ public class PauseManager : MonoBehaviour {
 	{
 		if(onPause != null) onPause();
 
-		timePaused = Time.time;
+		timePaused = Time.unscaledTime;
 		
 		gamePaused = true;
 
@@ -121,7 +121,7 @@ public class PauseManager : MonoBehaviour {
 					.SetUpdate(true);
 		}
 
-		FreePlayTimeAnalytics(Time.time - timePaused);
+		FreePlayTimeAnalytics(Time.unscaledTime - timePaused);
 	}
 
 	void FreePlayTimeAnalytics(float timeDiff)
