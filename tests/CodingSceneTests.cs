@@ -86,6 +86,17 @@ public class CodingSceneTests : IDisposable {
     }
 
     [Fact]
+    public void SecondNewBook_ScrollDownEndsTheTrayTutorial_ThenTheFavouriteOne() {
+        SaveManager.AddSectionComplete("coding");
+        open("book_0", false);
+        Assert.Equal("tut-coding2nd-1", TutorialManager.instance.GetCurrentTutorial());
+        Harness.Tap("CommandTray/ScrollDown");
+        Assert.Equal("tut-coding2nd-2", TutorialManager.instance.GetCurrentTutorial());
+        Engine.Run(5);
+        Assert.True(SaveManager.CheckSectionComplete("coding2nd"));
+    }
+
+    [Fact]
     public void Blocks_PlaceCombineReorderAndTrash() {
         open("book_0");
         place(CommandType.Forward, CommandType.Backward, CommandType.ArmsUp);

@@ -5,6 +5,18 @@ using DG.Tweening;
 public class CommandTray : MonoBehaviour {
     const string chainSound = "block-code-chain-loop";
     static Tween chainTween;
+    public tk2dUIItem scrollDownButton;
+
+    void Start() {
+        scrollDownButton.OnClick += ScrollDown;
+    }
+
+    //all the blocks fit the tray: the button only ends the tutorial that points at it
+    void ScrollDown() {
+        if (TutorialManager.instance.GetCurrentTutorial() == "tut-coding2nd-1") {
+            TutorialManager.instance.HideTutorial();
+        }
+    }
 
     public static void StartChainAudio() {
         CuriousSound.instance.PlaySoundLooping(chainSound, CuriousSoundSFX.Coding, 0, 0f, 1f);
