@@ -192,6 +192,29 @@ public class LevelSelectTests
 		Assert.Equal("Title", SceneManager.GetActiveScene().name);
 	}
 
+	// Draw, Connect and Coding have a back button to level select, which opens the menu the game came from.
+	[Fact]
+	public void BackFromEachGame_OpensLevelSelectAtItsMenu()
+	{
+		ToSplitScreen();
+		foreach (string s in new[] { "drawing", "connect", "coding", "coding2nd", "coding3rd", "coding4th", "coding5th" }) SaveManager.AddSectionComplete(s);
+		SaveManager.LoadedCodingBook = "book_0";
+		void Back(string scene)
+		{
+			LoaderManager.instance.LoadScene(scene);
+			Engine.Run(4);
+			Harness.Tap("BackButton");
+			Engine.Run(4);
+			Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+		}
+		Back("Draw");
+		Assert.Equal(-1024 / 3f, GameObject.Find("SliderLeft").transform.position.x, 1);
+		Back("Connect");
+		Assert.Equal(0, GameObject.Find("Pots_Menu").transform.position.x);
+		Back("Coding");
+		Assert.Equal(new Vector3(0, 0, -1), GameObject.Find("Lumiere_Menu/Content").transform.localPosition);
+	}
+
 	[Fact]
 	public void FreePlayPausesTheGame_AndItsPlayButtonEndsIt()
 	{
