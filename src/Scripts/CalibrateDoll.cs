@@ -46,8 +46,8 @@ public class CalibrateDoll : MonoBehaviour {
             if (Time.time - timeSinceLastStep > maxTimePerStep) {
                 stopCalibration();
                 for (int i = currentPowerCalibrationIndex; i > 0; i--) {
-                    leftWheelSpeed[currentPowerCalibrationIndex] = 0;
-                    rightWheelSpeed[currentPowerCalibrationIndex] = 0;
+                    leftWheelSpeed[i] = 0;
+                    rightWheelSpeed[i] = 0;
                 }
             }
         }
@@ -60,6 +60,7 @@ public class CalibrateDoll : MonoBehaviour {
         timeSinceLastStep = Time.time;
         calibrating = true;
         currentPowerCalibrationIndex = -1;
+        BLEToyAPI.instance.toyInput.OnWheelMoved -= onWheelMoved;
         BLEToyAPI.instance.toyInput.OnWheelMoved += onWheelMoved;
         setNextSpeed();
     }

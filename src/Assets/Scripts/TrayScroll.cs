@@ -50,8 +50,8 @@ public class TrayScroll : MonoBehaviour {
                 bottomScrollButton.DOMove(new Vector3(bottomScrollButton.position.x, 702, bottomScrollButton.position.z), 0.25f).SetEase(Ease.InOutSine);
 
                 topSection.DOLocalMove(new Vector3(0, topPos[0], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
-                midSection.DOLocalMove(new Vector3(0, midPos[0], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
-                botSection.DOLocalMove(new Vector3(0, botPos[0], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
+                midSection.DOLocalMove(new Vector3(0, midPos[0], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
+                botSection.DOLocalMove(new Vector3(0, botPos[0], botSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 break;
             case State.TopIcons:
                 transform.DOMove(new Vector3(transform.position.x, bgPos[1], transform.position.z), 0.5f).SetEase(Ease.InOutSine);
@@ -64,7 +64,7 @@ public class TrayScroll : MonoBehaviour {
 
                 topSection.DOLocalMove(new Vector3(0, topPos[1], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 midSection.DOLocalMove(new Vector3(0, midPos[1], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
-                botSection.DOLocalMove(new Vector3(0, botPos[1], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
+                botSection.DOLocalMove(new Vector3(0, botPos[1], botSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 break;
             case State.BottomIcons:
                 transform.DOMove(new Vector3(transform.position.x, bgPos[2], transform.position.z), 0.5f).SetEase(Ease.InOutSine);
@@ -77,20 +77,20 @@ public class TrayScroll : MonoBehaviour {
 
                 topSection.DOLocalMove(new Vector3(0, topPos[2], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 midSection.DOLocalMove(new Vector3(0, midPos[2], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
-                botSection.DOLocalMove(new Vector3(0, botPos[2], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
+                botSection.DOLocalMove(new Vector3(0, botPos[2], botSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 break;
             case State.Pen:
                 transform.DOMove(new Vector3(transform.position.x, bgPos[3], transform.position.z), 0.5f).SetEase(Ease.InOutSine);
 
                 topCol.enabled = false;
-                bottomCol.enabled = true;
+                bottomCol.enabled = false;
 
                 topScrollButton.DOMove(new Vector3(topScrollButton.position.x, -917, topScrollButton.position.z), 0.25f).SetEase(Ease.InOutSine);
                 bottomScrollButton.DOMove(new Vector3(bottomScrollButton.position.x, 702, bottomScrollButton.position.z), 0.25f).SetEase(Ease.InOutSine);
 
                 topSection.DOLocalMove(new Vector3(0, topPos[3], topSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 midSection.DOLocalMove(new Vector3(0, midPos[3], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
-                botSection.DOLocalMove(new Vector3(0, botPos[3], midSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
+                botSection.DOLocalMove(new Vector3(0, botPos[3], botSection.localPosition.z), 0.5f).SetEase(Ease.InOutSine);
                 break;
         }
     }

@@ -34,7 +34,7 @@ public class FootGradient : MonoBehaviour
 		float fade = (transform.position.y + 300.0f) / 600.0f;
 		fade = Mathf.Max(0.0f, Mathf.Min(1.0f, fade));
 		Color fadeColor = color2 + (color1 - color2) * fade;
-		fadeColor.a *= fadeColor.a * alpha;
+		fadeColor.a *= alpha;
 		sprite.color = fadeColor;
 	}
 }

@@ -14,6 +14,8 @@ public class TrayItem : MonoBehaviour
 
 	Vector2				mouseDownOffset;
 
+	Tween				returnTween;
+
 	Camera				mainCamera;
 
 	void Awake()
@@ -50,6 +52,7 @@ public class TrayItem : MonoBehaviour
 	{
 		CuriousSound.instance.PlaySound("pick-up-object", 1.0f, 1.0f);
 
+		returnTween.Kill();
 		mouseDown = true;
 
 		Vector2 toMouse = mainCamera.ScreenToWorldPoint(Input.mousePosition);
@@ -83,7 +86,7 @@ public class TrayItem : MonoBehaviour
 		// failed			
 		CuriousSound.instance.PlaySound("drop-object", 1.0f, 1.0f);
 
-		transform.DOLocalMove(new Vector3(startPosition.x, startPosition.y, transform.localPosition.z), 0.25f).OnComplete(delegate
+		returnTween = transform.DOLocalMove(new Vector3(startPosition.x, startPosition.y, transform.localPosition.z), 0.25f).OnComplete(delegate
 		{
 			transform.localPosition = startPosition;
 		});

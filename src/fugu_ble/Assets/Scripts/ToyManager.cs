@@ -440,9 +440,10 @@ public class ToyManager : MonoBehaviour
 		isPairing = false;
 		if (neckTutorialTransform != null)
 		{
+			Transform neckTutorial = neckTutorialTransform;
 			neckTutorialTransform.DOScale(new Vector3(0, 0, 0), 0.5f).SetEase(Ease.InBack).OnComplete(() => {
-				Destroy(neckTutorialTransform.gameObject);
-				neckTutorialTransform = null;
+				Destroy(neckTutorial.gameObject);
+				if (neckTutorialTransform == neckTutorial) neckTutorialTransform = null;
 			});
 		}
 
@@ -495,9 +496,10 @@ public class ToyManager : MonoBehaviour
 
 		if (neckTutorialTransform != null)
 		{
+			Transform neckTutorial = neckTutorialTransform;
 			neckTutorialTransform.DOScale(new Vector3(0, 0, 0), 0.5f).SetEase(Ease.InBack).OnComplete(() => {
-				Destroy(neckTutorialTransform.gameObject);
-				neckTutorialTransform = null;
+				Destroy(neckTutorial.gameObject);
+				if (neckTutorialTransform == neckTutorial) neckTutorialTransform = null;
 			});
 		}
 		//hide connection popup
@@ -773,10 +775,10 @@ public class ToyManager : MonoBehaviour
 	}
 
 	static bool Android_GetPermissionAllowed(string permission) {
-		AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject activity = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject context = activity.Call<AndroidJavaObject>("getApplicationContext");
-		AndroidJavaObject plugin = new AndroidJavaObject("com.minotia.curiouspermissions.CuriousPermissions"); // Our Java plugin
+		using AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		using AndroidJavaObject activity = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
+		using AndroidJavaObject context = activity.Call<AndroidJavaObject>("getApplicationContext");
+		using AndroidJavaObject plugin = new AndroidJavaObject("com.minotia.curiouspermissions.CuriousPermissions"); // Our Java plugin
 		return plugin.Call<bool>("GetPermissionAllowed", context, permission);
 	}
 
