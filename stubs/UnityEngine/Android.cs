@@ -30,7 +30,7 @@ namespace UnityEngine
         }
     }
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         internal IAndroidPlugin plugin;
         internal AndroidJavaObject(IAndroidPlugin p) { plugin = p; }
@@ -38,7 +38,6 @@ namespace UnityEngine
         public T Call<T>(string method, params object[] args) => Wrap<T>(plugin.Call(method, args));
         public void Call(string method, params object[] args) => plugin.Call(method, args);
         public T GetStatic<T>(string field) => Wrap<T>(plugin.GetStatic(field));
-        public void Dispose() { }
         static T Wrap<T>(object v) => v is IAndroidPlugin p && typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(p) : (T)v;
     }
 

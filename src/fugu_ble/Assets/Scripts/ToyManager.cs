@@ -775,10 +775,10 @@ public class ToyManager : MonoBehaviour
 	}
 
 	static bool Android_GetPermissionAllowed(string permission) {
-		using AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		using AndroidJavaObject activity = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
-		using AndroidJavaObject context = activity.Call<AndroidJavaObject>("getApplicationContext");
-		using AndroidJavaObject plugin = new AndroidJavaObject("com.minotia.curiouspermissions.CuriousPermissions"); // Our Java plugin
+		AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		AndroidJavaObject activity = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
+		AndroidJavaObject context = activity.Call<AndroidJavaObject>("getApplicationContext");
+		AndroidJavaObject plugin = new AndroidJavaObject("com.minotia.curiouspermissions.CuriousPermissions"); // Our Java plugin
 		return plugin.Call<bool>("GetPermissionAllowed", context, permission);
 	}
 
