@@ -440,9 +440,10 @@ public class ToyManager : MonoBehaviour
 		isPairing = false;
 		if (neckTutorialTransform != null)
 		{
+			Transform neckTutorial = neckTutorialTransform;
 			neckTutorialTransform.DOScale(new Vector3(0, 0, 0), 0.5f).SetEase(Ease.InBack).OnComplete(() => {
-				Destroy(neckTutorialTransform.gameObject);
-				neckTutorialTransform = null;
+				Destroy(neckTutorial.gameObject);
+				if (neckTutorialTransform == neckTutorial) neckTutorialTransform = null;
 			});
 		}
 
@@ -495,9 +496,10 @@ public class ToyManager : MonoBehaviour
 
 		if (neckTutorialTransform != null)
 		{
+			Transform neckTutorial = neckTutorialTransform;
 			neckTutorialTransform.DOScale(new Vector3(0, 0, 0), 0.5f).SetEase(Ease.InBack).OnComplete(() => {
-				Destroy(neckTutorialTransform.gameObject);
-				neckTutorialTransform = null;
+				Destroy(neckTutorial.gameObject);
+				if (neckTutorialTransform == neckTutorial) neckTutorialTransform = null;
 			});
 		}
 		//hide connection popup
