@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
@@ -39,6 +40,25 @@ public class LocalizationTests
         finally
         {
             CultureInfo.CurrentUICulture = saved;
+        }
+    }
+
+    [Fact]
+    public void WithoutTheAndroidPlugInTheEditorLanguageIsUsed()
+    {
+        const string plugIn = "com.minotia.curiouslocalization.CuriousLocalization";
+        Harness.Empty();
+        AndroidPlugins.Register(plugIn, args => throw new Exception("java.lang.ClassNotFoundException: " + plugIn));
+        try
+        {
+            typeof(CuriousLocalization).GetField("isSetup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Assert.Equal("en", CuriousLocalization.GetLanguage(false));
+            Assert.Equal("en-us", CuriousLocalization.GetLanguageWithDialect());
+            Assert.Equal("Reset Progress", CuriousLocalization.GetLocalizedString("legal/trash-progress/title"));
+        }
+        finally
+        {
+            typeof(AndroidPlugins).Assembly.GetType("UnityEngine.AndroidSystem").GetMethod("Register", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
     }
 }

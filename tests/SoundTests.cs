@@ -94,6 +94,17 @@ public class SoundTests
         Assert.True(Harness.Logged("No Crossfade. Already playing music: All/menu-bg-loop"));
         Assert.Equal(1f, Music(s).volume);
 
+        // Stopped or faded out, the same track cross-fades in again.
+        s.StopMusic();
+        s.PlayMusicCrossFade("menu-bg-loop", 1, 2, 2);
+        Engine.Run(1.1f);
+        Assert.True(s.IsMusicPlaying("menu-bg-loop"));
+        s.PlayMusicFadeOut(2);
+        Engine.Run(0.6f);
+        s.PlayMusicCrossFade("menu-bg-loop", 1, 2, 2);
+        Engine.Run(0.6f);
+        Assert.Equal(1f, Music(s).volume);
+
         s.PlayMusicCrossFade(string.Empty, 1, 2, 2);
         Engine.Run(0.25f);
         Assert.InRange(Music(s).volume, 0.4f, 0.6f);
@@ -112,6 +123,10 @@ public class SoundTests
         Engine.Run(5f);
         Assert.True(s.IsSoundLoopPlaying("free-draw-draw", CuriousSoundSFX.Draw));
         Assert.Equal(0.7f, s.GetSoundLoopingVolume("free-draw-draw", CuriousSoundSFX.Draw));
+        s.SetMuteSFX(true);
+        Assert.False(s.IsSoundLoopPlaying("free-draw-draw", CuriousSoundSFX.Draw));
+        s.SetMuteMaster(false);
+        Assert.True(s.IsSoundLoopPlaying("free-draw-draw", CuriousSoundSFX.Draw));
         s.StopSoundLooping("free-draw-draw", CuriousSoundSFX.Draw);
         Assert.False(s.IsSoundLoopPlaying("free-draw-draw", CuriousSoundSFX.Draw));
         Assert.Equal(0f, s.GetSoundLoopingVolume("free-draw-draw", CuriousSoundSFX.Draw));

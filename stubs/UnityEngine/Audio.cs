@@ -108,7 +108,7 @@ namespace UnityEngine
     }
 
     // A GET of a file: or http(s): URL, done in the background; a coroutine waits on it.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         readonly Task<byte[]> request;
@@ -133,6 +133,7 @@ namespace UnityEngine
         public string error => !isDone ? null : request.IsFaulted ? request.Exception.InnerException.Message : failure;
         public byte[] bytes => isDone && error == null ? request.Result : new byte[0];
         public AssetBundle assetBundle => isDone && error == null ? AssetBundle.FromZip("WWW", bytes) : null;
+        public void Dispose() { } // no native buffer here to free
     }
 }
 

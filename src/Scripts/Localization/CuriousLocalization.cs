@@ -39,8 +39,16 @@ public class CuriousLocalization {
 
 		CuriousLocalization_Settings settings = Resources.Load<CuriousLocalization_Settings>("CuriousLocalizationSettings");
 
-		LANGUAGE = Android_GetSystemLanguageShort();
-		LANGUAGE_DIALECT = Android_GetSystemLanguage();
+		try
+		{
+			LANGUAGE = Android_GetSystemLanguageShort();
+			LANGUAGE_DIALECT = Android_GetSystemLanguage();
+		}
+		catch(System.Exception)
+		{
+			LANGUAGE = settings.EditorLanguage;
+			LANGUAGE_DIALECT = settings.EditorLanguageDialect;
+		}
 
 		LANGUAGE_SUPPORTED = LANGUAGE;
 		LANGUAGE_DIALECT_SUPPORTED = LANGUAGE_DIALECT;

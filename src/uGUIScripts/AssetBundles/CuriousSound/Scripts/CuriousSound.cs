@@ -1168,6 +1168,7 @@ public class CuriousSound : MonoBehaviour
     public void StopMusic()
     {
         MusicSource.Stop();
+        CurrentMusic.filename = string.Empty;
     }
 
     /// <summary>
@@ -1260,6 +1261,7 @@ public class CuriousSound : MonoBehaviour
         //Play new music
         if ( string.IsNullOrEmpty( filename ) ) { StopMusic(); yield break; }
 
+        StopMusic();
         PlayMusic( filename, set, 0, true );
 
         //Fade in new audio
@@ -1277,6 +1279,7 @@ public class CuriousSound : MonoBehaviour
     /// <param name="fadeOutSpeed">Speed at which the fade out is at</param>
     public void PlayMusicFadeOut( float fadeOutSpeed = 1 )
     {
+        CurrentMusic.filename = string.Empty;
         StopAllCoroutines();
         StartCoroutine( MusicFadeOut( fadeOutSpeed ) );
     }
@@ -2265,9 +2268,9 @@ public class CuriousSound : MonoBehaviour
         sfxPath = Application.persistentDataPath + "/AssetBundles/" + Settings.BundleVersion + "/" + Platform + "/" + SFXLanguage + "_sfx";
         voPath = Application.persistentDataPath + "/AssetBundles/" + Settings.BundleVersion + "/" + Platform + "/" + VOLanguage + "_vo";
 
-        bool persistantMusicFound = false;
-        bool persistantSFXFound = false;
-        bool persistantVOFound = false;
+        bool persistantMusicFound = streamingMusicFound;
+        bool persistantSFXFound = streamingSFXFound;
+        bool persistantVOFound = streamingVOFound;
 
         //Check Music At Persistant Storage
         if ( Settings.UseLocalizedMusic )
@@ -2349,17 +2352,17 @@ public class CuriousSound : MonoBehaviour
         int currDownload = 0;
         int totalDownloads = 0;
 
-        if ( Settings.UseLocalizedMusic )
+        if ( Settings.UseLocalizedMusic && !persistantMusicFound )
         {
             totalDownloads++;
         }
 
-        if ( Settings.UseLocalizedSFX )
+        if ( Settings.UseLocalizedSFX && !persistantSFXFound )
         {
             totalDownloads++;
         }
 
-        if ( Settings.UseLocalizedVO )
+        if ( Settings.UseLocalizedVO && !persistantVOFound )
         {
             totalDownloads++;
         }
@@ -2367,7 +2370,7 @@ public class CuriousSound : MonoBehaviour
         float percentChunk = 1f / totalDownloads;
 
         //Check Music at Download
-        if ( Settings.UseLocalizedMusic )
+        if ( Settings.UseLocalizedMusic && !persistantMusicFound )
         {
             WWW request = new WWW( musicURL );
 
@@ -2406,6 +2409,8 @@ public class CuriousSound : MonoBehaviour
                 SetMusicLanguageFallback();
                 downloadMusicFound = false;
             }
+
+            request.Dispose();
         }
         else
         {
@@ -2414,7 +2419,7 @@ public class CuriousSound : MonoBehaviour
         }
 
         //Check SFX at Download
-        if ( Settings.UseLocalizedSFX )
+        if ( Settings.UseLocalizedSFX && !persistantSFXFound )
         {
             WWW request = new WWW( sfxURL );
 
@@ -2453,6 +2458,8 @@ public class CuriousSound : MonoBehaviour
                 SetSFXLanguageFallback();
                 downloadSFXFound = false;
             }
+
+            request.Dispose();
         }
         else
         {
@@ -2461,7 +2468,7 @@ public class CuriousSound : MonoBehaviour
         }
 
         //Check VO at Download
-        if ( Settings.UseLocalizedVO )
+        if ( Settings.UseLocalizedVO && !persistantVOFound )
         {
             WWW request = new WWW( voURL );
 
@@ -2500,6 +2507,8 @@ public class CuriousSound : MonoBehaviour
                 SetVOLanguageFallback();
                 downloadVOFound = false;
             }
+
+            request.Dispose();
         }
         else
         {
@@ -2627,6 +2636,10 @@ public class CuriousSound : MonoBehaviour
         MusicSource.enabled = !IsMusicMuted;
         SFXSource.enabled = !IsSFXMuted;
         VOSource.enabled = !IsVOMuted;
+        foreach ( var source in LoopingSources )
+        {
+            source.Value.enabled = !IsSFXMuted;
+        }
     }
 
     /// <summary>
@@ -2647,6 +2660,10 @@ public class CuriousSound : MonoBehaviour
     {
         IsSFXMuted = mute;
         SFXSource.enabled = !IsSFXMuted;
+        foreach ( var source in LoopingSources )
+        {
+            source.Value.enabled = !IsSFXMuted;
+        }
     }
 
     /// <summary>
