@@ -190,6 +190,29 @@ public class ConnectTests
 		Assert.False(Button("PlayDrawingButton").buttonVisible);
 	}
 
+	// The path's sparkles: a delayed fade-out fades them out; a new fade stops the one still running.
+	[Fact]
+	public void SparklesFadeOutAfterTheirDelay_AndANewFadeStopsTheRunningOne()
+	{
+		Harness.Empty();
+		var go = new GameObject("sparkles");
+		go.AddComponent<ParticleSystemRenderer>();
+		var fade = go.AddComponent<ParticleFade>();
+		Engine.Run(0.1f);
+		float Alpha() => fade.mat.GetColor("_TintColor").a;
+		fade.StartCoroutine(fade.delayedFadeOut(0.5f, 0.25f));
+		Engine.Run(0.4f);
+		Assert.Equal(1f, Alpha());
+		Engine.Run(0.5f);
+		Assert.Equal(0f, Alpha());
+
+		fade.fadeIn(1f, 0f);
+		Engine.Run(0.2f);
+		fade.fadeOut(0.25f);
+		Engine.Run(1.5f);
+		Assert.Equal(0f, Alpha());
+	}
+
 	[Fact]
 	public void NextAfterTheLastPage_LoadsLevelSelect()
 	{

@@ -82,8 +82,9 @@ public class LevelSelectTests
 	{
 		Connect();
 		Assert.Equal(new[] { "Searching...", "Connecting...", "Press Necklace...", "Connected" }, seen);
-		Assert.True(Harness.Logged("ID: tut-intro-2"));
+		Assert.False(Harness.Logged("ID: tut-intro-2")); // connected while tut-intro-1 played: tut-intro-3 replaces its queued next
 		Assert.Equal("tut-intro-3", Tutorial);
+		Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Tutorial-Container");
 		Assert.Null(GameObject.Find(Necklace));
 		Assert.Equal("connection-on", GameObject.Find("Toy Manager/ToyCamera/Anchor (UpperRight)/ConnectionStatus/status").GetComponent<tk2dSprite>().sprite);
 		Assert.True(Harness.Logged("doll: 0x8000 MOTOR_M1_GOTO ArmsDown"));
@@ -156,6 +157,19 @@ public class LevelSelectTests
 		Assert.True(GameObject.Find(book).GetComponent<BoxCollider2D>().enabled);
 		Assert.Equal(second, Tutorial);
 		Assert.NotNull(GameObject.Find("Tutorial Manager/TutorialCamera/Anchor (MiddleCenter)/Hand"));
+	}
+
+	// Dragging the middle slider off centre brings the background on that side toward its end (the parallax).
+	[Fact]
+	public void DraggingTheMiddleSlider_MovesTheBackgroundOnThatSide()
+	{
+		ToSplitScreen();
+		Transform potts = GameObject.Find("Pots_Menu/bg").transform, cogsworth = GameObject.Find("Clockswoth_Menu/bg").transform;
+		for (int i = 0; i <= 10; i++) Harness.Touch(new Vector2(1024 - 30 * i, 700), true);
+		Assert.Equal((-3.5f, -3f), (potts.position.z, cogsworth.position.z));
+		for (int i = 0; i <= 20; i++) Harness.Touch(new Vector2(724 + 30 * i, 700), true);
+		Assert.Equal(-3.5f, cogsworth.position.z);
+		Harness.Touch(new Vector2(1324, 700), false);
 	}
 
 	[Fact]

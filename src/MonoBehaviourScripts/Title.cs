@@ -18,7 +18,7 @@ public class Title : MonoBehaviour {
 		}
 	}
 	
-	void OnDissable()
+	void OnDisable()
 	{
 		// Removing button click delegates
 		for(int i = 0; i < buttons.Length; i++)

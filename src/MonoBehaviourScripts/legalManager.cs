@@ -40,12 +40,14 @@ public class legalManager : MonoBehaviour {
         slider.OnRelease += sliderRelease;
     }
 
-    void OnDissable()
+    void OnDisable()
     {
         for(int x = 0; x < buttons.Length; x++)
         {
             buttons[x].OnClickUIItem -= onClick;
         }
+        slider.OnDown -= sliderDown;
+        slider.OnRelease -= sliderRelease;
     }
 
     void Start()

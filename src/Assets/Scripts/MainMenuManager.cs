@@ -132,7 +132,7 @@ public class MainMenuManager : MonoBehaviour {
 		}
 
 		leftSlider.transform.DOMove(new Vector3(leftSliderTargetPosition, leftSlider.transform.position.y, leftSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
-		rightSlider.transform.DOMove(new Vector3(rightSliderTargetPosition, leftSlider.transform.position.y, leftSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
+		rightSlider.transform.DOMove(new Vector3(rightSliderTargetPosition, rightSlider.transform.position.y, rightSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
 		leftSlider.GetComponent<BoxCollider2D>().enabled = false;
 		rightSlider.GetComponent<BoxCollider2D>().enabled = false;
 		middleSlider.GetComponent<BoxCollider2D>().enabled = false;
@@ -308,7 +308,7 @@ public class MainMenuManager : MonoBehaviour {
 		}
 		
 		leftSlider.transform.DOMove(new Vector3(leftSliderTargetPosition, leftSlider.transform.position.y, leftSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
-		rightSlider.transform.DOMove(new Vector3(rightSliderTargetPosition, leftSlider.transform.position.y, leftSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
+		rightSlider.transform.DOMove(new Vector3(rightSliderTargetPosition, rightSlider.transform.position.y, rightSlider.transform.position.z), 1f).SetEase(Ease.InOutCubic);
 		
 	}
 	

@@ -32,13 +32,13 @@ public class ParticleFade : MonoBehaviour {
 
 		if(m==null)
 		{
-			DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
+			tween = DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
 				Color c = mat.GetColor("_TintColor"); c.a = x; mat.SetColor("_TintColor", c); 
-			}, maxOpacity, duration );
+			}, maxOpacity, duration ).SetDelay(delay);
 		}
 		else
 		{
-			DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
+			tween = DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
 				Color c = mat.GetColor("_TintColor"); 
 				c.a = x; 
 				mat.SetColor("_TintColor", c);
@@ -53,7 +53,7 @@ public class ParticleFade : MonoBehaviour {
 
 		tween.Kill(false);
 		visible = false;
-		DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
+		tween = DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
 			Color c = mat.GetColor("_TintColor"); c.a = x; mat.SetColor("_TintColor", c); 
 		}, 0.0f, duration );
 	}
@@ -65,6 +65,7 @@ public class ParticleFade : MonoBehaviour {
 
 		visible = false;
 		yield return new WaitForSeconds(delay);
+		visible = true;
 		fadeOut(duration);
 	}
 

@@ -58,7 +58,7 @@ public class PauseManager : MonoBehaviour {
 		};
 		
 		playButton.OnUp += ()=>{
-			playButton.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutBack);
+			playButton.transform.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutBack).SetUpdate(true);
 		};
 
 		pauseMenu.SetActive(false);

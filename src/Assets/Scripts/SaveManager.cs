@@ -138,6 +138,7 @@ public class SaveManager {
 		CurrentCogsworthHint = 0;
 		CurrentFloorDesign = 0;
 
+		CogsworthIntroPlayed = false;
 		LumiereIntroPlayed = false;
 		PottsIntroPlayed = false;
 

@@ -378,7 +378,7 @@ public class TutorialManager : MonoBehaviour
 		string ttsSec = json[tutData.id]["section"].Value;
 		if (SaveManager.CheckSectionComplete(ttsSec) == true) return; // don't tut a section that was already played
 		if (tutData.id == currID) return; // don't tut what is already playing
-        HideTutorial(); // safety purposes
+        HideTutorial(false); // safety purposes
 
 		if (!(
 			tutData.id.Contains("tut-connect-1") || // connect tutorial
@@ -632,7 +632,7 @@ public class TutorialManager : MonoBehaviour
 		}
 	}
 	
-	public void HideTutorial()
+	public void HideTutorial(bool checkNext = true)
 	{
 		if (currTutorial == null) return;
 
@@ -704,7 +704,7 @@ public class TutorialManager : MonoBehaviour
 		currHighlight = null;
 		currSparkle = null;
 
-		CheckNext(currTut);
+		if (checkNext) CheckNext(currTut);
 	}
 
 	void FinishSection(string id)

@@ -60,13 +60,13 @@ public class LevelSelectSlider : MonoBehaviour {
 		float pl = -Mathf.Min(0, transform.position.x / 600.0f);
 		float pr = Mathf.Max(0, transform.position.x/ 600.0f);
 
-		if(pl < 0.0f){
+		if(pl > 0.0f){
 			Vector3 endPos = leftBackground.obj.parent == null ? leftBackground.startPosition : leftBackground.obj.parent.TransformPoint(leftBackground.endPosition);
 			leftBackground.obj.position = ((endPos - leftBackground.startPosition) * pl) + leftBackground.startPosition;
 			leftBackground.obj.localScale = ((leftBackground.endScale - leftBackground.startScale) * pl) + leftBackground.startScale;
 		}
 
-		if(pr < 0.0f){
+		if(pr > 0.0f){
 			Vector3 endPos = rightBackground.obj.parent == null ? rightBackground.startPosition : rightBackground.obj.parent.TransformPoint(rightBackground.endPosition);
 			rightBackground.obj.position = ((endPos - rightBackground.startPosition) * pr) + rightBackground.startPosition;
 			rightBackground.obj.localScale = ((rightBackground.endScale - rightBackground.startScale) * pr) + rightBackground.startScale;

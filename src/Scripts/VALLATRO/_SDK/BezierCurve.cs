@@ -128,7 +128,7 @@ public class BezierCurve: MonoBehaviour {
         go.transform.SetParent(transform);
         go.transform.localPosition = Vector3.zero;
         go.name = "Point" + points;
-        if(pointArray != null && pointArray.Length > 1) {
+        if(pointArray != null && pointArray.Length > 0) {
             GameObject lastPoint = pointArray[pointArray.Length-1].gameObject;
             go.transform.localPosition = lastPoint.transform.localPosition + new Vector3(20,20,0);
         }
