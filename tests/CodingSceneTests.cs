@@ -121,6 +121,20 @@ public class CodingSceneTests : IDisposable {
     }
 
     [Fact]
+    public void FullBook_TheLastBlockAdded_PlaysToItsEnd() {
+        open("book_0");
+        place(Enumerable.Repeat(CommandType.Forward, 11).ToArray());
+        book.AddCommand(GameObject.Find("CommandTray/Forward").GetComponent<BlockCommand>().clone());
+        Assert.Equal(12, book.selectIndex);
+        Assert.Equal(12, blocks().Count);
+
+        Harness.Tap("PlayButton");
+        Engine.Run(16);
+        Assert.False(book.playDrawnLine.travelingDrawing);
+        Assert.False(book.playButton.transform.Find("stop_icon").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void SongReopenFavouriteAndClear() {
         open("book_0");
         place(CommandType.Forward, CommandType.ArmsOut);

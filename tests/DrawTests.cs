@@ -227,6 +227,17 @@ public class DrawTests
         for (int i = 0; i < 120 && line.travelingDrawing; i++) Engine.Run(1);
         Engine.Run(3);
         Assert.Equal(2, Engine.Lines.Skip(from).Count(l => l.Contains("HL_HL_SEQ eHLS_App")));
+
+        // stopped, played and stopped again within one fade-out: one reaction phrase
+        Harness.Tap("PlayDrawingButton");
+        Engine.Run(1);
+        Harness.Tap("PlayDrawingButton");
+        Engine.Run(0.5f);
+        Harness.Tap("PlayDrawingButton");
+        Engine.Run(0.5f);
+        Harness.Tap("PlayDrawingButton");
+        Engine.Run(3);
+        Assert.Equal(3, Engine.Lines.Skip(from).Count(l => l.Contains("HL_HL_SEQ eHLS_App")));
     }
 
     [Fact]

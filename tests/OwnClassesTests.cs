@@ -21,6 +21,16 @@ public class OwnClassesTests
         Assert.Equal(bucket, AnalyticsManager.GetBucketString(seconds, thresholds, names));
     }
 
+    // A dynamic font knows a character's advance only once it is requested at that size.
+    [Fact]
+    public void MessageLengthIsTheSumOfItsCharactersAdvances()
+    {
+        Harness.Empty();
+        var text = new GameObject("text").AddComponent<Text>();
+        text.fontSize = 20;
+        Assert.Equal(9 * 12f, CuriousUtilities.CalculateLengthOfMessage(text, "Connected"));
+    }
+
     static GameObject Child(Transform parent, string name, Vector3 at, Vector2 hit)
     {
         var go = new GameObject(name);

@@ -60,6 +60,7 @@ public static class CuriousUtilities
 	{
 		float length = 0f;
 		CharacterInfo info;
+		text.font.RequestCharactersInTexture(message, text.fontSize);
 		foreach (char c in message)
 		{
 			if (text.font.GetCharacterInfo(c, out info, text.fontSize)) length += info.advance;

@@ -356,6 +356,7 @@ public class PlayDrawnLine : MonoBehaviour {
 		
 		//fade out song
 		BLEToyAPI.instance.FadeOutMusic(1.5f);
+		BLEToyAPI.instance.OnMusicFadeOutComplete -= HandleMusicFadeOut;
 		BLEToyAPI.instance.OnMusicFadeOutComplete += HandleMusicFadeOut;
 
 		//a new song for next time we play
@@ -415,7 +416,7 @@ public class PlayDrawnLine : MonoBehaviour {
 			return;
 		}
 		if (statusUpdate != null && currentSubstepIndex == 0) {
-			playProgress = (float)(currentStepIndex)/(float)(stepList.Count-1);//trying to represented that we are now exacctly Scene[currentStepIndex], not that we are completing the one at time currentStepIndex
+			playProgress = (float)(currentStepIndex)/(float)Mathf.Max(1, stepList.Count-1);//trying to represented that we are now exacctly Scene[currentStepIndex], not that we are completing the one at time currentStepIndex
 			statusUpdate(currentStepIndex, stepList.Count);
 		}
 		if (!BLEToyAPI.instance.ToyIsConnected()) {//not connected, can't really move

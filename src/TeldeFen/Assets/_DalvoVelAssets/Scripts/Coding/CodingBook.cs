@@ -334,8 +334,10 @@ public class CodingBook : MonoBehaviour {
     {
         Debug.Log("Show Glow");
 
-        containerList[selectIndex].ShowGlow(true, false);
-        containerList[selectIndex].ShowSparkles(true);
+        if(selectIndex <= 11){
+            containerList[selectIndex].ShowGlow(true, false);
+            containerList[selectIndex].ShowSparkles(true);
+        }
     }
 
     void Update()
@@ -636,11 +638,11 @@ public class CodingBook : MonoBehaviour {
 
             //if we are going down
             if(initialIndex >= targetIndex){
-                swap(initialIndex, targetIndex);
+                swap(initialIndex, targetIndex, true, command);
             }
             //if we are going up
             else{
-                swap(initialIndex, Mathf.Max(0, targetIndex-1));
+                swap(initialIndex, Mathf.Max(0, targetIndex-1), true, command);
             }
 
         }
@@ -706,7 +708,9 @@ public class CodingBook : MonoBehaviour {
     public void AddCommand(BlockCommand command){
         containerList[selectIndex].SetCommand(command);
         SelectNext();
-        containerList[selectIndex].SetCommand(phantomCommand);
+        if(selectIndex <= 11){
+            containerList[selectIndex].SetCommand(phantomCommand);
+        }
     }
 
     public void reorganizeContainers(){
@@ -756,16 +760,18 @@ public class CodingBook : MonoBehaviour {
         }
     }
 
-    public void swap(int from, int to, bool userSwap = true){
+    public void swap(int from, int to, bool userSwap = true, BlockCommand placed = null){
         BlockCommand command1 = containerList[from].assignedCommand;
         BlockCommand command2 = containerList[to].assignedCommand;
 
         if(userSwap && command1 != command2){
+            //a block from the tray is placed where the phantom holds its place
+            if(placed == null) placed = command1;
             string n = "Dance Coding - Placed Block Between";
             Dictionary<string, string> s = new Dictionary<string, string>();
-            s.Add("Command Shape", command1.shape.ToString());
-            s.Add("Command Type", command1.type.ToString());
-            s.Add("From Tray", (!command1.isClone).ToString());
+            s.Add("Command Shape", placed.shape.ToString());
+            s.Add("Command Type", placed.type.ToString());
+            s.Add("From Tray", (!placed.isClone).ToString());
             AnalyticsManager.TagEvent(n, s);
         }
 
