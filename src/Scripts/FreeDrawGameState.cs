@@ -253,7 +253,7 @@ public class FreeDrawGameState : MonoBehaviour
   }
 
   private void OnPlayProgress(int stepIndex, int stepListLength) {
-    double percentage = (double)stepIndex / (double)(stepListLength - 1);
+    double percentage = (double)stepIndex / (double)Mathf.Max(1, stepListLength - 1);
     progressTrackerTween.Kill();
     progressTrackerTween = DOTween.To(() => progressTrackerValue, x => 
       {
