@@ -18,10 +18,9 @@ namespace UnityEngine
 
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
         {
-            info = new CharacterInfo { advance = Mathf.RoundToInt(size * 0.6f) };
-            if (requested.Contains((ch, size))) return true;
-            info = default;
-            return false;
+            bool known = requested.Contains((ch, size));
+            info = known ? new CharacterInfo { advance = Mathf.RoundToInt(size * 0.6f) } : default;
+            return known;
         }
     }
 }
