@@ -22,12 +22,12 @@ public static class CuriousSoundExtensions {
     {
         foreach(string valueCheck in valueList)
         {
-            string type = valueCheck.Substring(valueCheck.LastIndexOf("/") + 1);
+            string fileWithExtension = valueCheck.Substring(valueCheck.LastIndexOf("/") + 1);
             string file = valueCheck.Substring(valueCheck.LastIndexOf("/") + 1, valueCheck.LastIndexOf(".") - 1 - valueCheck.LastIndexOf("/"));
 
             if(file == value)
             {
-                return type;
+                return fileWithExtension;
             }
         }
 
