@@ -51,7 +51,7 @@ public class ToyManager : MonoBehaviour
 		necklaceTutorial = Resources.Load<GameObject>("Prefabs/PushNecklaceTutorial");
 
 		//setup toy camera
-		GameObject cam = Instantiate(Resources.Load<GameObject>("Prefabs/ToyCamera")) as GameObject;
+		GameObject cam = Instantiate(Resources.Load<GameObject>("Prefabs/ToyCamera"));
 		cam.name = "ToyCamera";
 		cam.transform.SetParent(this.transform);
 		cam.transform.localPosition = Vector3.zero;
