@@ -13,7 +13,7 @@ public class CalibrateDoll : MonoBehaviour {
     private float stepDistanceMM = 24.34f;
     private float currentPowerCalibration = 1f;
     private int currentPowerCalibrationIndex = 20;
-    private float timeSinceLastStep;
+    private float lastStepTime;
     private float rTimeStart, lTimeStart;
 
     public float[] rightWheelSpeed;
@@ -43,7 +43,7 @@ public class CalibrateDoll : MonoBehaviour {
 
     void Update() {
         if (calibrating) {
-            if (Time.time - timeSinceLastStep > maxTimePerStep) {
+            if (Time.time - lastStepTime > maxTimePerStep) {
                 stopCalibration();
                 for (int i = currentPowerCalibrationIndex; i > 0; i--) {
                     leftWheelSpeed[i] = 0;
@@ -57,7 +57,7 @@ public class CalibrateDoll : MonoBehaviour {
         rightWheelSpeed = new float[2];
         leftWheelSpeed = new float[2];
 
-        timeSinceLastStep = Time.time;
+        lastStepTime = Time.time;
         calibrating = true;
         currentPowerCalibrationIndex = -1;
         BLEToyAPI.instance.toyInput.OnWheelMoved -= onWheelMoved;
@@ -97,7 +97,7 @@ public class CalibrateDoll : MonoBehaviour {
     }
 
     private void onWheelMoved(BLEToyMotor motor, BLEToyMotorDirection direction, int steps) {
-        timeSinceLastStep = Time.time;
+        lastStepTime = Time.time;
         if (Time.time - stepTime < 1) {
             return;
         }
