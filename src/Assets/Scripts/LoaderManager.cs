@@ -34,7 +34,7 @@ public class LoaderManager : MonoBehaviour {
 	ParticleSystem Particles;
 	GameObject InputBlocker;
 
-	string prevScene = "";
+	string currentScene = "";
 	DateTime previousTime = DateTime.Now;
 	string previousLoadedScene;
 
@@ -45,7 +45,7 @@ public class LoaderManager : MonoBehaviour {
 		// Preload all the time so sounds are available immediately
 		CuriousSound.instance.LoadMusicSet( CuriousSoundMusic.All );
 
-		GameObject loaderCamera = Instantiate(Resources.Load<GameObject>("Prefabs/LoaderCamera")) as GameObject;
+		GameObject loaderCamera = Instantiate(Resources.Load<GameObject>("Prefabs/LoaderCamera"));
 		loaderCamera.name = "LoaderCamera";
 		loaderCamera.transform.SetParent(transform);
 		loaderCamera.transform.localPosition = Vector3.zero;
@@ -64,7 +64,7 @@ public class LoaderManager : MonoBehaviour {
 		InputBlocker = loaderCamera.transform.Find("Anchor (MiddleCenter)/InputBlocker").gameObject;
 		InputBlocker.SetActive(false);
 
-		prevScene = Application.loadedLevelName;
+		currentScene = Application.loadedLevelName;
 		previousTime = DateTime.Now;
 	}
 
@@ -108,7 +108,7 @@ public class LoaderManager : MonoBehaviour {
 		switch(sceneName)
 		{
 		case "Title":
-			CuriousSound.instance.PlayMusicCrossFade( "menu-bg-loop", 1.0f, 1, 1f ); ;
+			CuriousSound.instance.PlayMusicCrossFade( "menu-bg-loop", 1.0f, 1, 1f );
 			break;
 		default:
 			CuriousSound.instance.PlayMusicCrossFade( string.Empty, 1.0f, 1, 1f );
@@ -118,10 +118,10 @@ public class LoaderManager : MonoBehaviour {
 
 	public void LoadSceneInstant(string sceneName)
 	{
-		SceneAnalytics(prevScene);
+		SceneAnalytics(currentScene);
 		
-		previousLoadedScene = prevScene;
-		prevScene = sceneName;
+		previousLoadedScene = currentScene;
+		currentScene = sceneName;
 			
 		BLEToyAPI.instance.ClearMusicFadeOutComplete();
 		TutorialManager.instance.HideTutorial();
@@ -138,10 +138,10 @@ public class LoaderManager : MonoBehaviour {
 	
 	public void LoadScene(string sceneName)
 	{
-		SceneAnalytics(prevScene);
+		SceneAnalytics(currentScene);
 		
-		previousLoadedScene = prevScene;
-		prevScene = sceneName;
+		previousLoadedScene = currentScene;
+		currentScene = sceneName;
 
 		BLEToyAPI.instance.ClearMusicFadeOutComplete();
 		TutorialManager.instance.HideTutorial();

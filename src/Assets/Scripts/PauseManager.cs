@@ -44,7 +44,7 @@ public class PauseManager : MonoBehaviour {
 
 	public void Setup()
 	{
-		pauseMenu = Instantiate(Resources.Load<GameObject>("Prefabs/PauseCamera")) as GameObject;
+		pauseMenu = Instantiate(Resources.Load<GameObject>("Prefabs/PauseCamera"));
 		pauseMenu.name = "PauseCamera";
 		pauseMenu.transform.SetParent(transform);
 		pauseMenu.transform.localPosition = Vector3.zero;
