@@ -217,7 +217,7 @@ public class TutorialManager : MonoBehaviour
 				ShowTutorial(tutData);
 				break;
 			case "tut-lumiere2nd-2":
-				GameObject comparisonBook = GameObject.Find("new_book_1");
+				GameObject newBook = GameObject.Find("new_book_1");
 
 				tutData = new TutorialData(nextID);
 				tutData.showFade = false;
@@ -225,12 +225,12 @@ public class TutorialManager : MonoBehaviour
 				tutData.autoDismiss = true;
 				tutData.showCharacter = false;
 				tutData.showSparkle = true;
-				tutData.sparkleMesh = comparisonBook.GetComponent<MeshRenderer>();
+				tutData.sparkleMesh = newBook.GetComponent<MeshRenderer>();
 
 				ShowTutorial(tutData);
 				break;
 			case "tut-lumiere2nd-3":
-				GameObject attributableBook = GameObject.Find("book_0");
+				GameObject firstBook = GameObject.Find("book_0");
 
 				tutData = new TutorialData(nextID);
 				tutData.showFade = false;
@@ -238,7 +238,7 @@ public class TutorialManager : MonoBehaviour
 				tutData.autoDismiss = true;
 				tutData.showCharacter = false;
 				tutData.showSparkle = true;
-				tutData.sparkleMesh = attributableBook.GetComponent<MeshRenderer>();
+				tutData.sparkleMesh = firstBook.GetComponent<MeshRenderer>();
 
 				ShowTutorial(tutData);
 				break;
@@ -364,19 +364,15 @@ public class TutorialManager : MonoBehaviour
 		return voKeys.ToArray();
 	}
 
-	private static Dictionary<string, int> hp;
-
 	void PlayVideo(MediaPlayer videoPlayer)
 	{
 		videoPlayer.Play();
 	}
 
-	private static Dictionary<string, int> hq;
-
 	public void ShowTutorial(TutorialData tutData)
 	{
-		string ttsSec = json[tutData.id]["section"].Value;
-		if (SaveManager.CheckSectionComplete(ttsSec) == true) return; // don't tut a section that was already played
+		string section = json[tutData.id]["section"].Value;
+		if (SaveManager.CheckSectionComplete(section) == true) return; // don't tut a section that was already played
 		if (tutData.id == currID) return; // don't tut what is already playing
         HideTutorial(false); // safety purposes
 
@@ -407,7 +403,7 @@ public class TutorialManager : MonoBehaviour
 		string analyticsTag = "Tutorial - Viewed";
 		Dictionary<string, string> analyticsData = new Dictionary<string, string>();
 		analyticsData.Add("ID", tutData.id);
-		analyticsData.Add("Section", ttsSec);
+		analyticsData.Add("Section", section);
 		AnalyticsManager.TagEvent(analyticsTag, analyticsData);
 
 		stateData = new List<TutorialStateData>();
@@ -576,9 +572,9 @@ public class TutorialManager : MonoBehaviour
 			}
 
 			// Pop in tutorial item.
-			float delay2 = tutData.delay;
-			float appearTime2 = 0.25f;
-			currTutorial.transform.DOScale(Vector3.one * tutData.characterScale, appearTime2).SetEase(Ease.OutBack).SetDelay(delay2 + belleResponseDelay);
+			float delay = tutData.delay;
+			float appearTime = 0.25f;
+			currTutorial.transform.DOScale(Vector3.one * tutData.characterScale, appearTime).SetEase(Ease.OutBack).SetDelay(delay + belleResponseDelay);
 		}
 
 		// Play vo.
@@ -587,7 +583,7 @@ public class TutorialManager : MonoBehaviour
 			CuriousSoundVO VObank = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), "Tutorials__" + Application.loadedLevelName);
 			if (tutData.useSharedVO == true)
 			{
-				VObank = (CuriousSoundVO)Enum.Parse(typeof(CuriousSoundVO), "All");
+				VObank = CuriousSoundVO.All;
 			}
 			string[] voKeys = AssembleVO(json[tutData.id]["vo"].AsArray);
 			voWait = CuriousSound.instance.GetVOChainTime(voKeys, VObank) + tutData.delay;
@@ -696,10 +692,10 @@ public class TutorialManager : MonoBehaviour
 		fadeTween.Kill();
 		fadeTween = DOTween.ToAlpha(() => fade.color, x => fade.color = x, 0f, 0.25f).SetEase(Ease.OutCubic).OnComplete(ResetFade);
 
-		float pdismissTime = 0.2f;
-		var script = currTutorial;
-		DOTween.Kill(script.transform);
-		script.transform.DOScale(Vector3.zero, pdismissTime).SetEase(Ease.InBack).OnComplete(() => DestroyObject(script)).SetDelay(pdismissTime * 0.25f);
+		float hideTime = 0.2f;
+		var container = currTutorial;
+		DOTween.Kill(container.transform);
+		container.transform.DOScale(Vector3.zero, hideTime).SetEase(Ease.InBack).OnComplete(() => DestroyObject(container)).SetDelay(hideTime * 0.25f);
 		currTutorial = null;
 		currHighlight = null;
 		currSparkle = null;
