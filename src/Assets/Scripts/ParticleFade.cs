@@ -23,14 +23,14 @@ public class ParticleFade : MonoBehaviour {
 
 	}
 
-	public void fadeIn(float duration=0.25f, float delay=1.0f, TweenCallback m=null)
+	public void fadeIn(float duration=0.25f, float delay=1.0f, TweenCallback onComplete=null)
 	{
 		if(visible) return;
 		
 		tween.Kill(false);
 		visible = true;
 
-		if(m==null)
+		if(onComplete==null)
 		{
 			tween = DOTween.To( ()=>{ return mat.GetColor("_TintColor").a; }, x=> {
 				Color c = mat.GetColor("_TintColor"); c.a = x; mat.SetColor("_TintColor", c); 
@@ -43,7 +43,7 @@ public class ParticleFade : MonoBehaviour {
 				c.a = x; 
 				mat.SetColor("_TintColor", c);
 				}, maxOpacity, duration )
-				.SetDelay(delay).OnComplete(m);
+				.SetDelay(delay).OnComplete(onComplete);
 		}
 	}
 

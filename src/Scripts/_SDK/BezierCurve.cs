@@ -68,8 +68,7 @@ public class BezierCurve: MonoBehaviour {
         if (segment >= 1)
             totalPercent -= segmentPercentTotal[segment-1];
 
-        float per = totalPercent / segmentPercent[segment];
-        return per;
+        return totalPercent / segmentPercent[segment];
     }
 
     public Vector3 GetBezierPosition(float percent) {

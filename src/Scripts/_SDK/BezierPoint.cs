@@ -7,9 +7,9 @@ public class BezierPoint : MonoBehaviour
     private BezierCurve parentCurve;
 
     public void Clear() {
-        Transform previous = transform.Find("Next");
-        if (previous) {
-            DestroyImmediate(previous.gameObject);
+        Transform next = transform.Find("Next");
+        if (next) {
+            DestroyImmediate(next.gameObject);
         }
     }
 

@@ -27,9 +27,9 @@ public class LinkItem : MonoBehaviour {
     void HandleOnUpUIItem(tk2dUIItem obj)
     {
         Vector2 pos = Camera.main.ScreenToWorldPoint(obj.Touch.position);
-        float dis = Vector2.Distance(StartPos, pos);
+        float distance = Vector2.Distance(StartPos, pos);
 
-        if (dis > TapDistance)
+        if (distance > TapDistance)
         {
             return;
         }
