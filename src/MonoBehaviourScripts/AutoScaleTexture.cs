@@ -14,11 +14,11 @@ public class AutoScaleTexture : MonoBehaviour {
     }
   }
   
-  public void ScaleTexture(float oW, float oH) {
+  public void ScaleTexture(float width, float height) {
     tk2dSprite sprite = gameObject.GetComponent<tk2dSprite>();
     sprite.scale = new Vector3(1,1,1);   
-    float scaleWidth = oW / sprite.GetBounds().size.x;
-      float scaleHeight = oH / sprite.GetBounds().size.y;
+    float scaleWidth = width / sprite.GetBounds().size.x;
+      float scaleHeight = height / sprite.GetBounds().size.y;
       sprite.scale = new Vector3(scaleWidth, scaleHeight, 1);
   }
 

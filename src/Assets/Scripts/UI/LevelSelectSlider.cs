@@ -57,19 +57,19 @@ public class LevelSelectSlider : MonoBehaviour {
 
 		}
 
-		float pl = -Mathf.Min(0, transform.position.x / 600.0f);
-		float pr = Mathf.Max(0, transform.position.x/ 600.0f);
+		float leftAmount = -Mathf.Min(0, transform.position.x / 600.0f);
+		float rightAmount = Mathf.Max(0, transform.position.x/ 600.0f);
 
-		if(pl > 0.0f){
+		if(leftAmount > 0.0f){
 			Vector3 endPos = leftBackground.obj.parent == null ? leftBackground.startPosition : leftBackground.obj.parent.TransformPoint(leftBackground.endPosition);
-			leftBackground.obj.position = ((endPos - leftBackground.startPosition) * pl) + leftBackground.startPosition;
-			leftBackground.obj.localScale = ((leftBackground.endScale - leftBackground.startScale) * pl) + leftBackground.startScale;
+			leftBackground.obj.position = ((endPos - leftBackground.startPosition) * leftAmount) + leftBackground.startPosition;
+			leftBackground.obj.localScale = ((leftBackground.endScale - leftBackground.startScale) * leftAmount) + leftBackground.startScale;
 		}
 
-		if(pr > 0.0f){
+		if(rightAmount > 0.0f){
 			Vector3 endPos = rightBackground.obj.parent == null ? rightBackground.startPosition : rightBackground.obj.parent.TransformPoint(rightBackground.endPosition);
-			rightBackground.obj.position = ((endPos - rightBackground.startPosition) * pr) + rightBackground.startPosition;
-			rightBackground.obj.localScale = ((rightBackground.endScale - rightBackground.startScale) * pr) + rightBackground.startScale;
+			rightBackground.obj.position = ((endPos - rightBackground.startPosition) * rightAmount) + rightBackground.startPosition;
+			rightBackground.obj.localScale = ((rightBackground.endScale - rightBackground.startScale) * rightAmount) + rightBackground.startScale;
 		}
 	}
 	

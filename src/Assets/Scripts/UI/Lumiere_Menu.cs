@@ -187,15 +187,15 @@ public class Lumiere_Menu : MonoBehaviour {
         List<string> books = loader.GetBooks();
         for ( number = 0; number < books.Count; number++)
         {
-            bool cont = false;
+            bool taken = false;
             for (int j = 0; j < books.Count; j++)
             {
                 if(books[j] == "book_" + number)
                 {
-                    cont = true;
+                    taken = true;
                 }
             }
-            if (!cont) {
+            if (!taken) {
                 break;
             }
         }
