@@ -79,7 +79,7 @@ public class ConnectDrawManager : MonoBehaviour
 	void LoadFootPath ()
 	{
 		GameObject go = Resources.Load<GameObject> ("Connect/" + loadName + "/path");
-		GameObject spawn = Instantiate (go) as GameObject;
+		GameObject spawn = Instantiate (go);
 		spawn.name = "FootPrintPath";
 		spawn.transform.SetParent (Container);
 		spawn.transform.localPosition = go.transform.localPosition;
@@ -92,7 +92,7 @@ public class ConnectDrawManager : MonoBehaviour
 	void LoadFinalSprite ()
 	{
 		GameObject go = Resources.Load<GameObject> ("Connect/" + loadName + "/drawing");
-		GameObject spawn = Instantiate (go) as GameObject;
+		GameObject spawn = Instantiate (go);
 		spawn.name = "FinalDrawing";
 		spawn.transform.SetParent (Container);
 		spawn.transform.localPosition = go.transform.localPosition;

@@ -18,9 +18,9 @@ public class ConnectionPoint : MonoBehaviour
 	public ConnectionSlot TransitionToSlot ()
 	{
 		if (shape == CommandShape.round) {
-			slot = Instantiate (roundSlotPrefab) as GameObject;
+			slot = Instantiate (roundSlotPrefab);
 		} else {
-			slot = Instantiate (hexSlotPrefab) as GameObject;
+			slot = Instantiate (hexSlotPrefab);
 		}
 		
 		slot.transform.position = transform.position + new Vector3 (0f, 0f, -5f);

@@ -86,7 +86,7 @@ public class FeetPath : MonoBehaviour
 		int curCount = 0;
 		float curDistance = 0;
 		while (curDistance < 1.0f) {
-			GameObject newFoot = GameObject.Instantiate(foot) as GameObject;
+			GameObject newFoot = GameObject.Instantiate(foot);
 			newFoot.transform.parent = footContainer.transform;
 			newFoot.transform.localScale = Vector3.one;
 			curve.PlotObject (newFoot, curDistance, true);
@@ -124,7 +124,7 @@ public class FeetPath : MonoBehaviour
 		int total = (int)(1.0f / step);
 		sparkles = new ParticleFade[total];
 		for(int i = 0; i < sparkles.Length; i++) {
-			sparkles[i] = (GameObject.Instantiate(sparklesPrefab) as GameObject).GetComponent<ParticleFade>();
+			sparkles[i] = GameObject.Instantiate(sparklesPrefab).GetComponent<ParticleFade>();
 			sparkles[i].transform.SetParent(sparkleContainer.transform);
 			curve.PlotObject(sparkles[i].transform, (float) i / (float) sparkles.Length);
 			sparkles[i].gameObject.SetActive(false);
@@ -377,7 +377,7 @@ public class FeetPath : MonoBehaviour
 			totalDots = curve.pointArray.Length;
 		}
 		for(int i = 0; i < totalDots; i++) {
-			GameObject newDot = GameObject.Instantiate(dot) as GameObject;
+			GameObject newDot = GameObject.Instantiate(dot);
 			newDot.name = "ConnectionDot" + i;
 			newDot.transform.position = curve.pointArray[i].transform.position - Vector3.forward;
 			newDot.transform.localScale = Vector3.one;

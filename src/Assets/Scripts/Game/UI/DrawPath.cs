@@ -361,7 +361,7 @@ public class DrawPath : MonoBehaviour {
 	[HideInInspector]
 	public List<Transform> sparkles;
 	private void addSparkleToPoint(Vector3 point){
-		Transform sparkle = (Instantiate (lineSparklePrefab) as GameObject).transform;
+		Transform sparkle = Instantiate (lineSparklePrefab).transform;
 		sparkle.SetParent (transform);
 		sparkle.position = point + new Vector3 (0,0,-3);
 		sparkle.localScale = Vector3.one;
