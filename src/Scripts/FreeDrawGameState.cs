@@ -257,7 +257,6 @@ public class FreeDrawGameState : MonoBehaviour
     progressTrackerTween.Kill();
     progressTrackerTween = DOTween.To(() => progressTrackerValue, x => 
       {
-        double unused = x;
         float tempz = progressTracker.transform.position.z;
         progressTrackerValue = x;
         progressTracker.SetPercent(x);
@@ -384,8 +383,7 @@ public class FreeDrawGameState : MonoBehaviour
     for (int i = 0; i < stepList.Count; i++) {
       //check if tween turned on
       if (curTween < tweenSteps.Count && tweenSteps[curTween] == i + curTween) {
-        List<wheelSteps> t = new List<wheelSteps>();
-        t = typeToSteps(slots[curTween].type);
+        List<wheelSteps> t = typeToSteps(slots[curTween].type);
         if (slots[curTween].type == CommandType.ClockwiseHalf || slots[curTween].type == CommandType.CounterHalf) {
           reverse = !reverse;
         }

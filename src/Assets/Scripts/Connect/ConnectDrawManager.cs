@@ -214,8 +214,7 @@ public class ConnectDrawManager : MonoBehaviour
 		for (int j = 0; j < tempstepList.Count; j++) {
 			if (tweenIndex < presetDance.tweenSteps.Count) {
 				if (presetDance.tweenSteps [tweenIndex] == j+tweenIndex) {
-					List<wheelSteps> w = new List<wheelSteps> ();
-					w = typeToSteps (slots [tweenIndex].type);
+					List<wheelSteps> w = typeToSteps (slots [tweenIndex].type);
 					if (slots [tweenIndex].type == CommandType.ClockwiseHalf || slots [tweenIndex].type == CommandType.CounterHalf) {
 						mirrorWheelSteps = !mirrorWheelSteps;
 					}
