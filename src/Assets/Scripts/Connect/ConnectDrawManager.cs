@@ -266,27 +266,27 @@ public class ConnectDrawManager : MonoBehaviour
 			
 
 		case CommandType.CounterFull:
-			int fulplusF = 11;
-			for (int j = 0; j < fulplusF; j++) {
+			int spinSteps = 11;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (1, -1, 0));
 			}
 			break;
 		case CommandType.ClockwiseFull:
-			fulplusF = 11;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 11;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (-1, 1, 0));
 			}
 			break;
 
 		case CommandType.CounterHalf:
-			fulplusF = 6;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 6;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (1, -1, 0));
 			}
 			break;
 		case CommandType.ClockwiseHalf:
-			fulplusF = 6;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 6;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (-1, 1, 0));
 			}
 			break;

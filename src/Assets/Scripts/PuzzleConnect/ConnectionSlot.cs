@@ -37,12 +37,12 @@ public class ConnectionSlot : MonoBehaviour
 	{
 	}
 
-	public bool assignCommand(CommandShape shap, CommandType newType)
+	public bool assignCommand(CommandShape newShape, CommandType newType)
 	{
 		if (!canAssign) {
 			return false;
 		}
-		if (shap != shape)
+		if (newShape != shape)
 		{
 			return false;
 		}
