@@ -250,27 +250,27 @@ public class CodingBook : MonoBehaviour {
     }
 
     BlockCommand commandFromType(CommandType type){
-        BlockCommand go = null;
+        BlockCommand command = null;
 
         for(int i = 0; i < commandList.Length; i++){
             if(commandList[i].type == type){
-                go = commandList[i].clone();
+                command = commandList[i].clone();
             }
         }
 
-        return go;
+        return command;
     }
 
     BlockCommand commandFromType(CommandType type, CommandType secondaryType){
-        BlockCommand go = null;
+        BlockCommand command = null;
 
         for(int i = 0; i < commandList.Length; i++){
             if(commandList[i].type == type){
-                go = commandList[i].clone();
+                command = commandList[i].clone();
             }
         }
 
-        return go;
+        return command;
     }
 
     public void UpdateSelection(bool updateNow = false, bool saveAfterUpdate = true)
@@ -767,12 +767,12 @@ public class CodingBook : MonoBehaviour {
         if(userSwap && command1 != command2){
             //a block from the tray is placed where the phantom holds its place
             if(placed == null) placed = command1;
-            string n = "Dance Coding - Placed Block Between";
-            Dictionary<string, string> s = new Dictionary<string, string>();
-            s.Add("Command Shape", placed.shape.ToString());
-            s.Add("Command Type", placed.type.ToString());
-            s.Add("From Tray", (!placed.isClone).ToString());
-            AnalyticsManager.TagEvent(n, s);
+            string eventName = "Dance Coding - Placed Block Between";
+            Dictionary<string, string> data = new Dictionary<string, string>();
+            data.Add("Command Shape", placed.shape.ToString());
+            data.Add("Command Type", placed.type.ToString());
+            data.Add("From Tray", (!placed.isClone).ToString());
+            AnalyticsManager.TagEvent(eventName, data);
         }
 
         //swap down
