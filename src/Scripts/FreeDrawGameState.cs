@@ -354,8 +354,8 @@ public class FreeDrawGameState : MonoBehaviour
     };
     for (int i = 0; i < slots.Count; i++) {
       if (slots[i].assigned == false) {
-        slots[i].assignCommand(CommandShape.hex, hexTypes[Random.Range(0,7)]);
-        slots[i].assignCommand(CommandShape.round, circleTypes[Random.Range(0,4)]);
+        slots[i].assignCommand(CommandShape.hex, hexTypes[Random.Range(0,hexTypes.Length)]);
+        slots[i].assignCommand(CommandShape.round, circleTypes[Random.Range(0,circleTypes.Length)]);
       }
     }
   }
