@@ -79,7 +79,7 @@ public class ConnectDrawManager : MonoBehaviour
 	void LoadFootPath ()
 	{
 		GameObject go = Resources.Load<GameObject> ("Connect/" + loadName + "/path");
-		GameObject spawn = Instantiate (go) as GameObject;
+		GameObject spawn = Instantiate (go);
 		spawn.name = "FootPrintPath";
 		spawn.transform.SetParent (Container);
 		spawn.transform.localPosition = go.transform.localPosition;
@@ -92,7 +92,7 @@ public class ConnectDrawManager : MonoBehaviour
 	void LoadFinalSprite ()
 	{
 		GameObject go = Resources.Load<GameObject> ("Connect/" + loadName + "/drawing");
-		GameObject spawn = Instantiate (go) as GameObject;
+		GameObject spawn = Instantiate (go);
 		spawn.name = "FinalDrawing";
 		spawn.transform.SetParent (Container);
 		spawn.transform.localPosition = go.transform.localPosition;
@@ -214,8 +214,7 @@ public class ConnectDrawManager : MonoBehaviour
 		for (int j = 0; j < tempstepList.Count; j++) {
 			if (tweenIndex < presetDance.tweenSteps.Count) {
 				if (presetDance.tweenSteps [tweenIndex] == j+tweenIndex) {
-					List<wheelSteps> w = new List<wheelSteps> ();
-					w = typeToSteps (slots [tweenIndex].type);
+					List<wheelSteps> w = typeToSteps (slots [tweenIndex].type);
 					if (slots [tweenIndex].type == CommandType.ClockwiseHalf || slots [tweenIndex].type == CommandType.CounterHalf) {
 						mirrorWheelSteps = !mirrorWheelSteps;
 					}
@@ -267,27 +266,27 @@ public class ConnectDrawManager : MonoBehaviour
 			
 
 		case CommandType.CounterFull:
-			int fulplusF = 11;
-			for (int j = 0; j < fulplusF; j++) {
+			int spinSteps = 11;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (1, -1, 0));
 			}
 			break;
 		case CommandType.ClockwiseFull:
-			fulplusF = 11;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 11;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (-1, 1, 0));
 			}
 			break;
 
 		case CommandType.CounterHalf:
-			fulplusF = 6;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 6;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (1, -1, 0));
 			}
 			break;
 		case CommandType.ClockwiseHalf:
-			fulplusF = 6;
-			for (int j = 0; j < fulplusF; j++) {
+			spinSteps = 6;
+			for (int j = 0; j < spinSteps; j++) {
 				steps.Add (new wheelSteps (-1, 1, 0));
 			}
 			break;
